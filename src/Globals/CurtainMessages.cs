@@ -31,39 +31,38 @@ namespace RainClassroom
     }
 
     /// <summary>
-    /// Maps a received message ("op" and its fields) to its curtain call. A message without
-    /// lessonid is for the active lesson; times are UTC; unknown ops are ignored.
+    /// Maps a received message ("op" and its fields) to its curtain call. The ops without a
+    /// lessonid field are for the active lesson; times are UTC; unknown ops are ignored.
     /// </summary>
     public static class CurtainMessages
     {
         public static void Dispatch(JObject m, ICurtainCalls curtain)
         {
-            int lessonid = (int?)m["lessonid"] ?? ThisAddIn.ActiveLesson.ID;
             switch ((string)m["op"])
             {
                 case "newdanmu":
                     curtain.Shoot((string)m["text"]);
                     break;
                 case "showdanmu":
-                    curtain.ShowDanmuStill(lessonid, (int)m["danmuid"], (string)m["text"], (int)m["msgid"]);
+                    curtain.ShowDanmuStill((int)m["lessonid"], (int)m["danmuid"], (string)m["text"], (int)m["msgid"]);
                     break;
                 case "showpost":
-                    curtain.ShowPost(lessonid, (int)m["postid"], (bool)m["showprofile"]);
+                    curtain.ShowPost((int)m["lessonid"], (int)m["postid"], (bool)m["showprofile"]);
                     break;
                 case "postsend":
-                    curtain.PostSend(lessonid, (int)m["postid"], (bool)m["issend"]);
+                    curtain.PostSend(ThisAddIn.ActiveLesson.ID, (int)m["postid"], (bool)m["issend"]);
                     break;
                 case "subjreplysend":
-                    curtain.SubjQuesReplySend(lessonid, (int)m["spid"], (bool)m["issend"]);
+                    curtain.SubjQuesReplySend(ThisAddIn.ActiveLesson.ID, (int)m["spid"], (bool)m["issend"]);
                     break;
                 case "showsubjreply":
-                    curtain.ShowSubjQuesReply(lessonid, (int)m["spid"], (int)m["msgid"], (bool)m["showprofile"]);
+                    curtain.ShowSubjQuesReply((int)m["lessonid"], (int)m["spid"], (int)m["msgid"], (bool)m["showprofile"]);
                     break;
                 case "rollstop":
-                    curtain.RollStop(lessonid, (int?)m["msgid"], (int)m["uid"], (long?)m["dt"] ?? 0);
+                    curtain.RollStop(ThisAddIn.ActiveLesson.ID, (int?)m["msgid"], (int)m["uid"], (long?)m["dt"] ?? 0);
                     break;
                 case "rollcallstart":
-                    curtain.ShowRollCallStart(lessonid, (int?)m["msgid"]);
+                    curtain.ShowRollCallStart((int)m["lessonid"], (int?)m["msgid"]);
                     break;
                 case "problemtime":
                     curtain.SetProblemTime((bool)m["issend"], ((DateTime?)m["endtime"])?.ToUniversalTime(), ((DateTime?)m["starttime"])?.ToUniversalTime());
