@@ -1,0 +1,104 @@
+using Rain.Data;
+
+namespace Rain
+{
+    /// <summary>
+    /// 遥控菜单项：文字取自 TKey，图片取自 PKey。
+    /// </summary>
+    public class MenuItem : NotifyBase
+    {
+        private string tkey;
+        private string pkey;
+        private string text;
+        private string command;
+        private int unreadNum;
+
+        /// <param name="panel">the panel the item opens, or null</param>
+        /// <param name="isMain">true for the fixed menu entries, false for the problem entries</param>
+        public MenuItem(string tkey, string pkey, object panel, string command, bool isMain)
+        {
+            SetSwitch(tkey, pkey, command, panel);
+            IsMain = isMain;
+        }
+
+        /// <summary>
+        /// 文字键；赋值（包括赋给自身）时按当前语言重新读取文字。
+        /// </summary>
+        public string TKey
+        {
+            get { return tkey; }
+            set
+            {
+                Set(ref tkey, value);
+                Text = RainData.Properties.Resources.GetString(value);
+            }
+        }
+
+        public string Text
+        {
+            get { return text; }
+            private set { Set(ref text, value); }
+        }
+
+        /// <summary>
+        /// 图片键；Image 由它算出。
+        /// </summary>
+        public string PKey
+        {
+            get { return pkey; }
+            set
+            {
+                if (Set(ref pkey, value))
+                {
+                    OnPropertyChanged("Image");
+                }
+            }
+        }
+
+        public System.Windows.Media.ImageSource Image
+        {
+            get { return ImageUtils.ResourceImage(pkey); }
+        }
+
+        public string Command
+        {
+            get { return command; }
+            private set { Set(ref command, value); }
+        }
+
+        public object Panel { get; private set; }
+
+        public bool IsMain { get; private set; }
+
+        /// <summary>
+        /// 未读数（0 不显示）。
+        /// </summary>
+        public int UnreadNum
+        {
+            get { return unreadNum; }
+            set
+            {
+                if (Set(ref unreadNum, value))
+                {
+                    OnPropertyChanged("HasUnread");
+                }
+            }
+        }
+
+        public bool HasUnread
+        {
+            get { return unreadNum > 0; }
+        }
+
+        /// <summary>
+        /// 换成另一组文字、图片和命令（弹幕开/关互换）。
+        /// </summary>
+        public void SetSwitch(string tkey, string pkey, string command, object panel)
+        {
+            TKey = tkey;
+            PKey = pkey;
+            Command = command;
+            Panel = panel;
+        }
+    }
+}
