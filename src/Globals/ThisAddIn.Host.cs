@@ -51,6 +51,8 @@ namespace RainClassroom.Globals
 
         private static void Application_SlideShowBegin(SlideShowWindow wn)
         {
+            HostState.Dispatcher = Dispatcher.CurrentDispatcher;
+            HostState.Show = wn;
             var settings = ConfigurationManager.AppSettings;
             RainUser.Load(int.Parse(settings["UserID"]), settings["Auth"]);
             ActiveLesson = RainLesson.Load(int.Parse(settings["LessonID"]));
@@ -66,8 +68,6 @@ namespace RainClassroom.Globals
                 Application.ResourceAssembly = typeof(ThisAddIn).Assembly;
             }
 
-            HostState.Dispatcher = Dispatcher.CurrentDispatcher;
-            HostState.Show = wn;
             var curtain = new Rain.DanmakuCurtain();
             var ntWin = new NTWin(curtain, wn.HWND);
             curtain.SetParent(ntWin);
