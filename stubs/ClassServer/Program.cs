@@ -30,6 +30,7 @@ app.Use(async (ctx, next) =>
 });
 
 Api.Map(app, state);
+LiveApi.Map(app, state);
 
 app.Map("/ws", async ctx =>
 {

@@ -1,0 +1,68 @@
+using RainClassroom.Globals;
+using RainClassroom.Pot;
+using Xunit;
+
+namespace RainClassroom.Tests
+{
+    /// <summary>The logic of issue 5's windows that loads without WPF: roll-call pace, pen messages, live and comment switch.</summary>
+    public class ControlsTests
+    {
+        [Fact]
+        public void RollCall_KeepsPaceUntilSlowedDownThenStops()
+        {
+            Assert.Equal(60, RollPace.Next(60));
+            // After RollStop each RollOne adds IVAL (60) to the interval
+            int interval = 60, rolls = 0;
+            while (RollPace.Next(interval) > 0 && rolls < 100)
+            {
+                interval += 60;
+                rolls++;
+            }
+            Assert.Equal(9, rolls);
+        }
+
+        [Fact]
+        public void PenMessage_ReadAsTdpOrDrawData()
+        {
+            var tdp = Assert.IsType<PotServer.TDP>(PotHelper.ReadMessage("{\"dev_width\":800,\"dev_height\":600,\"frames\":[[{\"pt\":{\"x\":1,\"y\":2,\"w\":3,\"h\":3},\"t\":0},{\"pt\":{\"x\":5.5,\"y\":6,\"w\":3,\"h\":3},\"t\":1}]]}"));
+            Assert.Equal(800, tdp.dev_width);
+            Assert.Equal(5.5, tdp.frames[0][1].pt.x);
+            Assert.Equal(1, tdp.frames[0][1].t);
+            var data = Assert.IsType<PotServer.DrawData>(PotHelper.ReadMessage("{\"dev_width\":10,\"dev_height\":20,\"data_points\":[{\"pt\":{\"x\":7,\"y\":8,\"w\":0,\"h\":0},\"t\":0},null]}"));
+            Assert.Equal(2, data.data_points.Count);
+            Assert.Equal(8, data.data_points[0].pt.y);
+            Assert.Null(PotHelper.ReadMessage("{\"op\":\"strokes\"}"));
+            Assert.Null(PotHelper.ReadMessage("{\"frames\":[[{"));
+        }
+
+        [Fact]
+        public void TurnOnDanmu_SwitchesOnServerAndLesson()
+        {
+            StubServer.SignIn();
+            ThisAddIn.TurnOnDanmu(false);
+            Assert.False(ThisAddIn.ActiveLesson.DanmuOn);
+            ThisAddIn.TurnOnDanmu(true);
+            Assert.True(ThisAddIn.ActiveLesson.DanmuOn);
+
+            // Refused by the server: the lesson keeps its state
+            ThisAddIn.ActiveUser.Auth = "wrong";
+            ThisAddIn.TurnOnDanmu(false);
+            Assert.True(ThisAddIn.ActiveLesson.DanmuOn);
+        }
+
+        [Fact]
+        public void Live_PermissionAudioAndStop()
+        {
+            StubServer.SignIn();
+            var live = new LiveSession();
+            Assert.True(live.CheckPermission());
+            live.Start();
+            live.Enqueue(new byte[32000]);
+            live.Enqueue(new byte[100]);
+            Assert.True(live.Stop());
+
+            ThisAddIn.ActiveLesson = new RainLesson(999);
+            Assert.False(live.CheckPermission());
+        }
+    }
+}
