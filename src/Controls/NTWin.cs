@@ -38,6 +38,8 @@ namespace RainClassroom
 
         private readonly Rain.DanmakuCurtain curtain;
         private bool hasRainUSBDevice;
+        // timerRolling 当前的周期（由本窗口设的）
+        private int period;
 
         public int SlideShowWndHandle { get; private set; }
 
@@ -109,10 +111,13 @@ namespace RainClassroom
                 if (next < 0)
                 {
                     timerRolling.Change(Timeout.Infinite, Timeout.Infinite);
+                    period = 0;
                     curtain.SetCallStop();
                 }
-                else
+                else if (next != period)
                 {
+                    // 只在间隔变了（减速）时重设；间隔不变时不重设，免得把刚被 HideRollCall 停下的计时器又启动
+                    period = next;
                     timerRolling.Change(next, next);
                 }
             }));
