@@ -7,5 +7,8 @@ namespace RainClassroom.Globals
     {
         public static RainUser ActiveUser { get; set; }
         public static RainLesson ActiveLesson { get; set; }
+        public static RainPresentation ActivePres { get; set; }
+        public static RainMessager RainMessager { get; set; }
+        public static ParticipationList Participations { get; set; }
     }
 }

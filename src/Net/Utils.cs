@@ -49,6 +49,29 @@ namespace RainClassroom
             return Call("GET", path, null, null, timeoutMs);
         }
 
+        /// <summary>The add-in's folder for temporary files (created when missing).</summary>
+        public static string GetTemporaryDirectory()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "RainClassroom");
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        private class UploadRet
+        {
+            public string Url { get; set; }
+        }
+
+        /// <summary>
+        /// Uploads the image file to the server and returns the address it is served at; null when
+        /// the upload fails.
+        /// </summary>
+        public static string UploadImage(string filePath)
+        {
+            CallRet ret = Call("POST", "/api/upload?name=" + Uri.EscapeDataString(Path.GetFileName(filePath)), "image/jpeg", File.ReadAllBytes(filePath), 0);
+            return ret.OK ? JsonConvert.DeserializeObject<UploadRet>(ret.Response).Url : null;
+        }
+
         internal static CallRet Call(string method, string path, string contentType, byte[] content, int timeoutMs)
         {
             CallRet ret = new CallRet();

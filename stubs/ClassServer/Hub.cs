@@ -1,15 +1,21 @@
 using System.Net.WebSockets;
 using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 
 namespace ClassServer
 {
     /// <summary>
-    /// The lesson's websockets: each message is relayed to the other sockets of the same lesson.
+    /// The lesson's websockets: each message is relayed to the other sockets of the same lesson;
+    /// those that change the state (a post or reply marked sent, a roll call started or paused,
+    /// a new comment) are applied first.
     /// </summary>
     public class Hub
     {
         readonly State state;
         readonly List<(int Lesson, WebSocket Socket)> sockets = new List<(int, WebSocket)>();
+        readonly SemaphoreSlim sendLock = new SemaphoreSlim(1);
+        readonly Random random = new Random();
 
         public Hub(State state)
         {
@@ -33,7 +39,9 @@ namespace ClassServer
                         ms.Write(buffer, 0, r.Count);
                     } while (!r.EndOfMessage);
                     string text = Encoding.UTF8.GetString(ms.ToArray());
+                    JsonObject reply = Apply(lessonId, text);
                     await Relay(lessonId, ws, text);
+                    if (reply != null) await Send(new[] { ws }, reply.ToJsonString());
                 }
             }
             catch (WebSocketException) { }
@@ -43,15 +51,94 @@ namespace ClassServer
             }
         }
 
+        /// <summary>Applies a message to the state; returns the answer to its sender, if any.</summary>
+        JsonObject Apply(int lessonId, string text)
+        {
+            JsonObject m;
+            try { m = JsonNode.Parse(text) as JsonObject; }
+            catch (JsonException) { return null; }
+            if (m == null) return null;
+            lock (state.Lock)
+            {
+                var lesson = state.Find("lessons", "id", lessonId);
+                if (lesson == null) return null;
+                switch ((string)m["op"])
+                {
+                    case "sendpost":
+                        var post = state.Find("posts", "id", (int)m["postid"]);
+                        if (post != null) post["is_send"] = true;
+                        break;
+                    case "sendsproblem":
+                        var reply = state.Find("replies", "id", (int)m["replyid"]);
+                        if (reply != null) reply["is_send"] = true;
+                        break;
+                    case "newdanmu":
+                        state.Array("danmus").Add(new JsonObject
+                        {
+                            ["id"] = (int?)m["danmuid"] ?? state.NextId("danmus"),
+                            ["lesson_id"] = lessonId,
+                            ["user_id"] = (int?)m["uid"] ?? 0,
+                            ["message"] = (string)m["text"],
+                            ["time"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")
+                        });
+                        break;
+                    case "callstarted":
+                        lesson["rolling"] = true;
+                        break;
+                    case "callpause":
+                        // 暂停请求：由服务器选出一名学生，答 rollstop
+                        var students = state.Array("students");
+                        return new JsonObject
+                        {
+                            ["op"] = "rollstop",
+                            ["lessonid"] = lessonId,
+                            ["uid"] = (int)students[random.Next(students.Count)]["uid"],
+                            ["dt"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()
+                        };
+                    case "callpaused":
+                        lesson["rolling"] = false;
+                        var called = lesson["called"].AsArray();
+                        int uid = (int)m["uid"];
+                        var old = called.FirstOrDefault(c => (int)c == uid);
+                        if (old != null) called.Remove(old);
+                        called.Insert(0, uid);
+                        break;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>Sends a server message to every socket of the lesson.</summary>
+        public void Broadcast(int lessonId, JsonObject message)
+        {
+            List<WebSocket> targets;
+            lock (sockets) targets = sockets.Where(s => s.Lesson == lessonId).Select(s => s.Socket).ToList();
+            _ = Send(targets, message.ToJsonString());
+        }
+
         async Task Relay(int lessonId, WebSocket from, string text)
         {
             List<WebSocket> targets;
             lock (sockets) targets = sockets.Where(s => s.Lesson == lessonId && s.Socket != from).Select(s => s.Socket).ToList();
+            await Send(targets, text);
+        }
+
+        async Task Send(IEnumerable<WebSocket> targets, string text)
+        {
             var bytes = Encoding.UTF8.GetBytes(text);
-            foreach (var t in targets)
+            await sendLock.WaitAsync();
+            try
             {
-                try { await t.SendAsync(bytes, WebSocketMessageType.Text, true, CancellationToken.None); }
-                catch (WebSocketException) { }
+                foreach (var t in targets)
+                {
+                    try { await t.SendAsync(bytes, WebSocketMessageType.Text, true, CancellationToken.None); }
+                    catch (WebSocketException) { }
+                    catch (ObjectDisposedException) { }
+                }
+            }
+            finally
+            {
+                sendLock.Release();
             }
         }
     }

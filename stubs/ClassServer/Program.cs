@@ -11,6 +11,7 @@ var builder = WebApplication.CreateBuilder(args);
 var app = builder.Build();
 var state = State.Load(Path.Combine(AppContext.BaseDirectory, "data.json"));
 var hub = new Hub(state);
+state.Hub = hub;
 
 app.UseWebSockets();
 app.Use(async (ctx, next) =>

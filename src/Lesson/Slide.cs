@@ -1,0 +1,39 @@
+using System.ComponentModel;
+
+namespace RainClassroom.Lesson
+{
+    /// <summary>
+    /// A slide of the presentation: its ids, its doubt count (shown in the thumbnails) and its problem.
+    /// </summary>
+    public class Slide : INotifyPropertyChanged
+    {
+        private int _doubtCount;
+
+        public int SlideID { get; set; }
+        /// <summary>1-based.</summary>
+        public int SlideIndex { get; set; }
+        public RainClassroom.Problem.RainProblem Problem { get; set; }
+
+        public int Doubt_Count
+        {
+            get { return _doubtCount; }
+            set
+            {
+                if (value != _doubtCount)
+                {
+                    _doubtCount = value;
+                    OnPropertyChanged(new PropertyChangedEventArgs("Doubt_Count"));
+                }
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+        public void OnPropertyChanged(PropertyChangedEventArgs e)
+        {
+            if (PropertyChanged != null)
+            {
+                PropertyChanged(this, e);
+            }
+        }
+    }
+}
