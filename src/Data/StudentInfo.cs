@@ -75,9 +75,18 @@ namespace RainClassroom
 
         public int Count { get { return students.Count; } }
 
+        // StudentInfo has a WPF getter, so JSON (which reflects over its methods) goes through Card.
+        private class Card
+        {
+            public int UID { get; set; }
+            public string Name { get; set; }
+            public string SID { get; set; }
+            public string Avatar { get; set; }
+        }
+
         private class ListRet
         {
-            public List<StudentInfo> Students { get; set; }
+            public List<Card> Students { get; set; }
             public List<int> Called { get; set; }
         }
 
@@ -89,7 +98,7 @@ namespace RainClassroom
             if (ret.OK)
             {
                 ListRet r = JsonConvert.DeserializeObject<ListRet>(ret.Response);
-                list.students = r.Students;
+                list.students = r.Students.Select(c => new StudentInfo { UID = c.UID, Name = c.Name, SID = c.SID, Avatar = c.Avatar }).ToList();
                 list.called.AddRange(r.Called.Select(list.GetCardByUID).Where(s => s != null));
             }
             return list;

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Concurrent;
+using Newtonsoft.Json.Linq;
 using RainClassroom.Globals;
 using Xunit;
 
@@ -15,8 +18,30 @@ namespace RainClassroom.Tests
 
         public static void SignIn()
         {
-            ThisAddIn.ActiveUser = new RainUser { UserID = TeacherId, Auth = TeacherAuth };
-            ThisAddIn.ActiveLesson = new RainLesson(LessonId);
+            Assert.True(RainUser.Load(TeacherId, TeacherAuth));
+            ThisAddIn.ActiveLesson = RainLesson.Load(LessonId);
+        }
+
+        /// <summary>A socket of the lesson whose received messages queue up in inbox.</summary>
+        public static RainMessager Connect(out BlockingCollection<JObject> inbox)
+        {
+            var m = new RainMessager(LessonId);
+            var box = new BlockingCollection<JObject>();
+            m.MessageReceived += box.Add;
+            Assert.True(m.Connect());
+            inbox = box;
+            return m;
+        }
+
+        /// <summary>The first message of inbox with this op within 5 s (null if none).</summary>
+        public static JObject Await(BlockingCollection<JObject> inbox, string op)
+        {
+            JObject msg;
+            while (inbox.TryTake(out msg, TimeSpan.FromSeconds(5)))
+            {
+                if ((string)msg["op"] == op) return msg;
+            }
+            return null;
         }
     }
 }
