@@ -6,13 +6,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using Rain.Conf;
 using Rain.Data;
-using Rain.UI;
 using RainClassroom;
 using RainClassroom.Globals;
 using RainClassroom.Problem;
-using RainData;
 
 namespace Rain
 {
@@ -907,7 +904,7 @@ namespace Rain
                     }
                     break;
                 case "showthumb":
-                    HideMenu();
+                    HideMenu(false);
                     ShowThumbnail();
                     break;
                 case "danmuon":

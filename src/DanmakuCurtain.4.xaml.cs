@@ -10,7 +10,6 @@ using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
 using RainClassroom;
 using RainClassroom.Lesson;
-using RainClassroom.Iat;
 
 namespace Rain
 {

@@ -754,13 +754,6 @@ namespace Rain
             }
         }
 
-        private enum HitType
-        {
-            None,
-            Body,
-            UL, UR, LR, LL,
-            L,R,T,B
-        }
         /// <summary>
         /// Edges are 10 px bands, and corners are checked before sides. Example: panel at left 100,
         /// top 50, width 200 and point (105, 55) gives UL; (150, 100) gives Body. Points exactly on

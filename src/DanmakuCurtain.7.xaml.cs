@@ -3,7 +3,6 @@ using System.Windows.Threading;
 using System.Windows.Controls;
 using System.Xml.Serialization;
 using System.Windows.Ink;
-using Rain.Converter;
 
 namespace Rain
 {

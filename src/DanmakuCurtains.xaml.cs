@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Rain.Data;
 using Rain.Drawing;
-using Rain.Pot.PotServer;
 using RainClassroom;
 using RainClassroom.Data;
 using System;
@@ -26,11 +25,6 @@ namespace Rain
     public partial class DanmakuCurtain : UserControl, IWin
     {
         #region 二维码拖动相关
-        // Enum representing the part of the shape that the user hit.
-        enum HitType
-        {
-            None, Body, UL, UR, LR, LL
-        };
         #endregion
         void Canvas_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
