@@ -57,6 +57,7 @@ namespace RainClassroom.Globals
             RainUser.Load(int.Parse(settings["UserID"]), settings["Auth"]);
             ActiveLesson = RainLesson.Load(int.Parse(settings["LessonID"]));
             ActivePres = RainPresentation.Load(ActiveLesson.ID);
+            Participations = ParticipationList.Load(ActiveLesson.ID);
             RainMessager = new RainMessager(ActiveLesson.ID);
             RainMessager.MessageReceived += RainMessager_MessageReceived;
             RainMessager.Connect();
