@@ -1,6 +1,5 @@
 using System.IO;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
 using QRCoder;
 
 namespace RainClassroom
@@ -22,13 +21,7 @@ namespace RainClassroom
             {
                 if (string.IsNullOrEmpty(JoinUrl)) return null;
                 byte[] png = PngByteQRCodeHelper.GetQRCode(JoinUrl, QRCodeGenerator.ECCLevel.M, 10);
-                var img = new BitmapImage();
-                img.BeginInit();
-                img.CacheOption = BitmapCacheOption.OnLoad;
-                img.StreamSource = new MemoryStream(png);
-                img.EndInit();
-                img.Freeze();
-                return img;
+                return Rain.Data.ImageUtils.StreamToImageSource(new MemoryStream(png));
             }
         }
     }

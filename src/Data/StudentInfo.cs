@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
 using Newtonsoft.Json;
 using RainClassroom;
 
@@ -22,11 +21,7 @@ namespace Rain.Data
 
         public ImageSource AvatarImage
         {
-            get
-            {
-                if (string.IsNullOrEmpty(Avatar)) return null;
-                return new BitmapImage(new Uri(Avatar.StartsWith("/") ? Utils.ServerUrl + Avatar : Avatar));
-            }
+            get { return ImageUtils.UrlToImageSource(Avatar); }
         }
     }
 

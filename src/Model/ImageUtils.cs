@@ -45,7 +45,7 @@ namespace Rain.Data
             return new BitmapImage(new Uri(url.StartsWith("/") ? RainClassroom.Utils.ServerUrl + url : url));
         }
 
-        private static ImageSource StreamToImageSource(Stream s)
+        internal static ImageSource StreamToImageSource(Stream s)
         {
             using (s)
             {

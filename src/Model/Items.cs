@@ -7,53 +7,14 @@ namespace RainClassroom
     /// <summary>
     /// 工具条按钮：TKey 是命令键，也是文字键；图片取自 PKey。
     /// </summary>
-    public class ToolItem : NotifyBase
+    public class ToolItem : KeyedItem
     {
-        private string tkey;
-        private string pkey;
-        private string text;
         private bool isEnabled = true;
 
         public ToolItem(string tkey, string pkey)
         {
             TKey = tkey;
             PKey = pkey;
-        }
-
-        /// <summary>
-        /// 赋值（包括赋给自身）时按当前语言重新读取文字。
-        /// </summary>
-        public string TKey
-        {
-            get { return tkey; }
-            set
-            {
-                Set(ref tkey, value);
-                Text = RainData.Properties.Resources.GetString(value);
-            }
-        }
-
-        public string Text
-        {
-            get { return text; }
-            private set { Set(ref text, value); }
-        }
-
-        public string PKey
-        {
-            get { return pkey; }
-            set
-            {
-                if (Set(ref pkey, value))
-                {
-                    OnPropertyChanged("Image");
-                }
-            }
-        }
-
-        public ImageSource Image
-        {
-            get { return ImageUtils.ResourceImage(pkey); }
         }
 
         public bool IsEnabled

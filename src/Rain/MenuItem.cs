@@ -5,11 +5,8 @@ namespace Rain
     /// <summary>
     /// 遥控菜单项：文字取自 TKey，图片取自 PKey。
     /// </summary>
-    public class MenuItem : NotifyBase
+    public class MenuItem : KeyedItem
     {
-        private string tkey;
-        private string pkey;
-        private string text;
         private string command;
         private int unreadNum;
 
@@ -19,45 +16,6 @@ namespace Rain
         {
             SetSwitch(tkey, pkey, command, panel);
             IsMain = isMain;
-        }
-
-        /// <summary>
-        /// 文字键；赋值（包括赋给自身）时按当前语言重新读取文字。
-        /// </summary>
-        public string TKey
-        {
-            get { return tkey; }
-            set
-            {
-                Set(ref tkey, value);
-                Text = RainData.Properties.Resources.GetString(value);
-            }
-        }
-
-        public string Text
-        {
-            get { return text; }
-            private set { Set(ref text, value); }
-        }
-
-        /// <summary>
-        /// 图片键；Image 由它算出。
-        /// </summary>
-        public string PKey
-        {
-            get { return pkey; }
-            set
-            {
-                if (Set(ref pkey, value))
-                {
-                    OnPropertyChanged("Image");
-                }
-            }
-        }
-
-        public System.Windows.Media.ImageSource Image
-        {
-            get { return ImageUtils.ResourceImage(pkey); }
         }
 
         public string Command
