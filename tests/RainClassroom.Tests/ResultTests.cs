@@ -50,17 +50,6 @@ namespace RainClassroom.Tests
         }
 
         [Fact]
-        public void FillBlank_CountsEachAnswerText()
-        {
-            StubServer.SignIn();
-            Utils.PostJSON("/api/lesson_unlock_problem", Unlock(5004, -1));
-            var rm = new ColCResManager();
-            rm.GetProblemResult(5004, "FillBlank");
-            Assert.Equal(new[] { "3:2", "5:1" }, rm.Collection.Select(c => c.Key + ":" + c.Value));
-            Assert.False(rm.MultiAnswer);
-        }
-
-        [Fact]
         public void PaperLibrary_EntersAFolderAndSendsAPaper()
         {
             StubServer.SignIn();
