@@ -195,6 +195,7 @@ namespace Rain
                             {
                                 try
                                 {
+                                    CDVM.Ended = ended = true;
                                 }
                                 catch
                                 {
