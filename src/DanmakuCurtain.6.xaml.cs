@@ -106,10 +106,10 @@ namespace Rain
             dattribute.Color = newPenColor.Color;
 
             // 修改当前光标颜色
-            if (curPage != null && rects.SelectedIndex > 0)
+            if (curPage != null && rects.SelectedIndex >= 0)
             {
                 // The cursor key is "width_colourIndex": width 5.0 with colour 2 gives "5_2". The
-                // width is truncated to an integer. Colour index 0 leaves the cursor unchanged.
+                // width is truncated to an integer.
                 curPage.Cursor = cursorDict[$"{(int)dattribute.Width}_{rects.SelectedIndex}"];
             }
         }
