@@ -113,6 +113,7 @@ namespace RainClassroom
                     timerRolling.Change(Timeout.Infinite, Timeout.Infinite);
                     period = 0;
                     curtain.SetCallStop();
+                    curtain.SetRollingBtn(false);
                 }
                 else if (next != period)
                 {
