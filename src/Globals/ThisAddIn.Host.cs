@@ -53,6 +53,7 @@ namespace RainClassroom.Globals
         {
             HostState.Dispatcher = Dispatcher.CurrentDispatcher;
             HostState.Show = wn;
+            wn.PreviewKeyDown += SlideShowWnd_PreviewKeyDown;
             var settings = ConfigurationManager.AppSettings;
             RainUser.Load(int.Parse(settings["UserID"]), settings["Auth"]);
             ActiveLesson = RainLesson.Load(int.Parse(settings["LessonID"]));
@@ -129,6 +130,25 @@ namespace RainClassroom.Globals
             curtain.ClosePotServer();
             curtain.CloseLive();
             UIWindows.NTWin.Close();
+        }
+
+        /// <summary>
+        /// The show's keys go to the curtain first; Enter that nothing takes opens the menu when
+        /// no panel is open.
+        /// </summary>
+        private static void SlideShowWnd_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        {
+            var curtain = HostState.Curtain;
+            if (curtain == null) return;
+            var key = (System.Windows.Forms.Keys)System.Windows.Input.KeyInterop.VirtualKeyFromKey(e.Key);
+            bool handled = e.Handled;
+            curtain.DoKeyDown(key, ref handled);
+            if (!handled && key == System.Windows.Forms.Keys.Return && curtain.CanMenuActive)
+            {
+                curtain.ShowMenu();
+                handled = true;
+            }
+            e.Handled = handled;
         }
 
         /// <summary>Runs each message's curtain call on the show's thread (messages come on the socket's thread).</summary>
