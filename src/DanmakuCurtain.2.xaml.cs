@@ -253,7 +253,7 @@ namespace Rain
                 // GetProblemResult can take a while, and ProblemSlide may move to another slide in
                 // the meantime. The ProblemID comparison keeps results for a stale problem from
                 // being drawn.
-                if (columnChartGrid.Visibility == Visibility.Visible && ProblemSlide != null && ProblemSlide.Problem != null && ProblemSlide.Problem.ProblemID == problem.RM.ProblemID)
+                if (Dispatcher.Invoke(() => columnChartGrid.Visibility) == Visibility.Visible && ProblemSlide != null && ProblemSlide.Problem != null && ProblemSlide.Problem.ProblemID == problem.RM.ProblemID)
                 {
                     this.Dispatcher.Invoke(
                         new Action(() =>
