@@ -191,6 +191,7 @@ namespace Rain
                         }
                         else
                         {
+                            CDVM.Ended = ended = true;
                             Dispatcher.Invoke(new Action(() =>
                             {
                                 try
