@@ -162,13 +162,13 @@ namespace ClassServer
                 });
             });
 
-            app.MapGet("/api/XTVideoInfo", (int id) =>
+            app.MapGet("/api/XTVideoInfo", (int id, HttpRequest req) =>
             {
                 lock (state.Lock)
                 {
                     var v = state.Find("videos", "id", id);
                     if (v == null) return Fail(404, "no such video");
-                    return Ok(new JsonObject { ["ID"] = id, ["URL"] = (string)v["url"], ["Title"] = (string)v["title"] });
+                    return Ok(new JsonObject { ["ID"] = id, ["URL"] = req.Scheme + "://" + req.Host + (string)v["url"], ["Title"] = (string)v["title"] });
                 }
             });
 
