@@ -53,6 +53,7 @@ namespace RainClassroom.Globals
         {
             HostState.Dispatcher = Dispatcher.CurrentDispatcher;
             HostState.Show = wn;
+            wn.PreviewKeyDown += SlideShowWnd_PreviewKeyDown;
             var settings = ConfigurationManager.AppSettings;
             RainUser.Load(int.Parse(settings["UserID"]), settings["Auth"]);
             ActiveLesson = RainLesson.Load(int.Parse(settings["LessonID"]));
@@ -116,6 +117,17 @@ namespace RainClassroom.Globals
                 {
                     curtain.MOOCPlayBtns_Show(n++, new Rain.Data.Lesson.Shape { Left = shape.Left, Top = shape.Top, Width = shape.Width, Height = shape.Height, URL = shape.URL }, sw, sh);
                 }
+            }
+        }
+
+        /// <summary>Enter (the remote's OK key) on the show opens the curtain's menu while no panel is open.</summary>
+        private static void SlideShowWnd_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        {
+            var curtain = HostState.Curtain;
+            if (e.Key == System.Windows.Input.Key.Return && curtain != null && curtain.CanMenuActive)
+            {
+                curtain.ShowMenu();
+                e.Handled = true;
             }
         }
 
