@@ -68,7 +68,18 @@ namespace RainClassroom
             Topmost = true;
             Content = curtain;
             timerRolling = new Timer(TimerRolling_Tick, null, Timeout.Infinite, Timeout.Infinite);
-            PreviewKeyDown += (s, e) => curtain.DoKeyDown(e);
+            PreviewKeyDown += (s, e) =>
+            {
+                // Esc 关闭当前面板并回到放映
+                if (e.Key == System.Windows.Input.Key.Escape)
+                {
+                    bool handled = false;
+                    curtain.HideCurUIElement(ref handled);
+                    e.Handled = handled;
+                }
+                else
+                    curtain.DoKeyDown(e);
+            };
             SourceInitialized += (s, e) =>
             {
                 // 以放映窗口为所有者，始终在它之上
