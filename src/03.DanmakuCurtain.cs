@@ -191,7 +191,6 @@ namespace Rain
                         }
                         else
                         {
-                            CDVM.Ended = ended = true;
                             Dispatcher.Invoke(new Action(() =>
                             {
                                 try

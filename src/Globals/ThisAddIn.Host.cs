@@ -120,17 +120,6 @@ namespace RainClassroom.Globals
             }
         }
 
-        /// <summary>Enter (the remote's OK key) on the show opens the curtain's menu while no panel is open.</summary>
-        private static void SlideShowWnd_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
-        {
-            var curtain = HostState.Curtain;
-            if (e.Key == System.Windows.Input.Key.Return && curtain != null && curtain.CanMenuActive)
-            {
-                curtain.ShowMenu();
-                e.Handled = true;
-            }
-        }
-
         private static void Application_SlideShowEnd(Presentation pres)
         {
             RainMessager.MessageReceived -= RainMessager_MessageReceived;
