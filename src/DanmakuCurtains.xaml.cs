@@ -556,7 +556,7 @@ namespace Rain
 
                 if (tdp.frames[k].Length > 0)
                 {
-                    if (tdp.frames[k][tdp.frames[k].Length - 1].pt.w > 0)
+                    if (tdp.frames[k][0].pt.w > 0)
                     {
                         dattr.Width = tdp.frames[k][0].pt.w * scale;
                         dattr.Height = tdp.frames[k][0].pt.h * scale;
