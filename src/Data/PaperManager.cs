@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
 using Newtonsoft.Json;
 
 namespace RainClassroom
@@ -9,8 +11,9 @@ namespace RainClassroom
     /// </summary>
     public class PaperManager
     {
-        public List<PaperQuizInfo> PathList { get; private set; } = new List<PaperQuizInfo>();
-        public List<PaperQuizInfo> PaperQuizList { get; private set; } = new List<PaperQuizInfo>();
+        // Observable: the list bound to paperList shows the quiz SendQuiz puts in.
+        public ObservableCollection<PaperQuizInfo> PathList { get; private set; } = new ObservableCollection<PaperQuizInfo>();
+        public ObservableCollection<PaperQuizInfo> PaperQuizList { get; private set; } = new ObservableCollection<PaperQuizInfo>();
 
         private class DirRet
         {
@@ -18,10 +21,10 @@ namespace RainClassroom
             public PaperQuizInfo Item { get; set; }
         }
 
-        private static List<PaperQuizInfo> Load(int folderId)
+        private static ObservableCollection<PaperQuizInfo> Load(int folderId)
         {
             CallRet ret = Utils.PostJSON("/api/paper/directory", new { lesson_id = Globals.ThisAddIn.ActiveLesson.ID, folder_id = folderId });
-            return ret.OK ? JsonConvert.DeserializeObject<DirRet>(ret.Response).Items : new List<PaperQuizInfo>();
+            return new ObservableCollection<PaperQuizInfo>(ret.OK ? JsonConvert.DeserializeObject<DirRet>(ret.Response).Items : new List<PaperQuizInfo>());
         }
 
         public void GetPaperQuizDirectory()
@@ -44,7 +47,7 @@ namespace RainClassroom
             if (!ret.OK) return false;
             PaperQuizInfo quiz = JsonConvert.DeserializeObject<DirRet>(ret.Response).Item;
             var list = PathList.Contains(info) ? PathList : PaperQuizList;
-            int at = list.FindIndex(p => !p.IsFolder);
+            int at = list.IndexOf(list.FirstOrDefault(p => !p.IsFolder));
             list.Insert(at < 0 ? list.Count : at, quiz);
             info = quiz;
             return true;
