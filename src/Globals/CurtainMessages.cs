@@ -84,6 +84,7 @@ namespace RainClassroom
                     curtain.HideAll(false);
                     break;
                 case "danmuswitch":
+                    ThisAddIn.ActiveLesson.DanmuOn = (bool)m["on"];
                     curtain.DanmuSwitch((bool)m["on"]);
                     break;
                 case "lasertip":

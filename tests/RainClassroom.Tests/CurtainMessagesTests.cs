@@ -46,5 +46,17 @@ namespace RainClassroom.Tests
 
             Assert.Equal(new[] { call }, curtain.Calls);
         }
+
+        [Fact]
+        public void DanmuSwitch_SetsTheLessonsSwitch()
+        {
+            var curtain = new Curtain();
+            Globals.ThisAddIn.ActiveLesson = new RainLesson(StubServer.LessonId);
+
+            CurtainMessages.Dispatch(JObject.Parse("{op:'danmuswitch',on:true}"), curtain);
+
+            Assert.True(Globals.ThisAddIn.ActiveLesson.DanmuOn);
+            Assert.Equal(new[] { "DanmuSwitch True" }, curtain.Calls);
+        }
     }
 }
