@@ -72,6 +72,8 @@ namespace RainClassroom.Globals
             var curtain = new Rain.DanmakuCurtain();
             var ntWin = new NTWin(curtain, wn.HWND);
             curtain.SetParent(ntWin);
+            // The menu entry and the magic box button start as "turn comments on".
+            curtain.DanmuSwitch(ActiveLesson.DanmuOn);
             // Shown first: it then covers the show window, whose size the curtain takes.
             ntWin.Show();
             HostState.Curtain = curtain;
