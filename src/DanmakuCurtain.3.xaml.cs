@@ -258,7 +258,7 @@ namespace Rain
         //qt显示主观题答案，不显示课件
         public void ShowSubjQuesReply(int lessonid, int spid, int msgid, bool showProfile)
         {
-            HideUIExcept(postGrid);
+            HideUIExcept(subjQuesReplyGrid);
             CurList = subjToolList;
             subjToolList.ItemsSource = subjToolItems;
             subjToolList.SelectedIndex = 0;
@@ -296,7 +296,7 @@ namespace Rain
 
         public void ShowSubjQuesReply()
         {
-            HideUIExcept(postGrid);
+            HideUIExcept(subjQuesReplyGrid);
             CurList = subjToolList;
             subjToolList.ItemsSource = subjToolItems;
             subjToolList.SelectedIndex = 0;
@@ -337,7 +337,7 @@ namespace Rain
         public void ShowReplyList(int spid = -1)
         {
             CVM.NavigateBtnVisible = false;
-            HideUIExcept(postGrid);
+            HideUIExcept(subjReListGrid);
             int curIndex = 0;
             if (subjReList.Items.Count > 0)
             {
