@@ -1,7 +1,7 @@
 namespace RainClassroom
 {
     /// <summary>
-    /// A student's post (投稿): its text and picture address.
+    /// A student's post (投稿): its text, picture address and author.
     /// </summary>
     public class PostInfo
     {
@@ -9,10 +9,11 @@ namespace RainClassroom
         public bool IsSend { get; set; }
         public string Content { get; set; }
         public string PicUrl { get; set; }
+        public string UserName { get; set; }
     }
 
     /// <summary>
-    /// A student's reply to a short-answer problem: its text and picture address.
+    /// A student's reply to a short-answer problem: its text, picture address and author.
     /// </summary>
     public class SubjQuesReplyInfo
     {
@@ -20,5 +21,6 @@ namespace RainClassroom
         public bool IsSend { get; set; }
         public string Content { get; set; }
         public string PicUrl { get; set; }
+        public string UserName { get; set; }
     }
 }

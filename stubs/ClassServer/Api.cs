@@ -79,9 +79,9 @@ namespace ClassServer
             };
         }
 
-        static JsonObject Reply(JsonNode r)
+        static JsonObject Reply(State state, JsonNode r)
         {
-            return new JsonObject { ["ID"] = (int)r["id"], ["IsSend"] = (bool)r["is_send"], ["Content"] = (string)r["content"], ["PicUrl"] = (string)r["pic"] };
+            return new JsonObject { ["ID"] = (int)r["id"], ["IsSend"] = (bool)r["is_send"], ["Content"] = (string)r["content"], ["PicUrl"] = (string)r["pic"], ["UserName"] = (string)state.Find("students", "uid", (int)r["uid"])?["name"] };
         }
 
         public static void Map(WebApplication app, State state)
@@ -236,7 +236,7 @@ namespace ClassServer
                 return Ok(new JsonObject
                 {
                     ["ShowProfile"] = (bool)l["show_profile"],
-                    ["Posts"] = Arr(posts.Select(Reply))
+                    ["Posts"] = Arr(posts.Select(p => Reply(state, p)))
                 });
             });
 
@@ -253,7 +253,7 @@ namespace ClassServer
                 return Ok(new JsonObject
                 {
                     ["ShowProfile"] = (bool)l["show_profile"],
-                    ["Replies"] = Arr(state.Array("replies").Where(r => (int)r["problem_id"] == (int)b["problem_id"]).Select(Reply))
+                    ["Replies"] = Arr(state.Array("replies").Where(r => (int)r["problem_id"] == (int)b["problem_id"]).Select(r => Reply(state, r)))
                 });
             });
 

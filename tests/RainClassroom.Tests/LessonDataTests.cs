@@ -22,6 +22,7 @@ namespace RainClassroom.Tests
             Assert.Equal(2, pm.GetSelectedIndex(6001));
             Assert.Equal(-1, pm.GetSelectedIndex(1));
             Assert.True(pm.ShowProfile);
+            Assert.Equal("李明", pm.PostList[2].UserName);
             Assert.Equal(1, pm.GetUnreadPostNum());
 
             pm.GetPostList();
