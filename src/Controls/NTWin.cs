@@ -68,7 +68,17 @@ namespace RainClassroom
             Topmost = true;
             Content = curtain;
             timerRolling = new Timer(TimerRolling_Tick, null, Timeout.Infinite, Timeout.Infinite);
-            PreviewKeyDown += (s, e) => curtain.DoKeyDown(e);
+            PreviewKeyDown += (s, e) =>
+            {
+                curtain.DoKeyDown(e);
+                // Esc 关闭当前面板，回到放映（左下角的提示）
+                if (e.Key == System.Windows.Input.Key.Escape && !e.Handled)
+                {
+                    bool handled = false;
+                    curtain.HideCurUIElement(ref handled);
+                    e.Handled = handled;
+                }
+            };
             SourceInitialized += (s, e) =>
             {
                 // 以放映窗口为所有者，始终在它之上
