@@ -70,15 +70,14 @@ namespace RainClassroom
             timerRolling = new Timer(TimerRolling_Tick, null, Timeout.Infinite, Timeout.Infinite);
             PreviewKeyDown += (s, e) =>
             {
-                // Esc 关闭当前面板并回到放映
-                if (e.Key == System.Windows.Input.Key.Escape)
+                curtain.DoKeyDown(e);
+                // Esc 关闭当前面板，回到放映（左下角的提示）
+                if (e.Key == System.Windows.Input.Key.Escape && !e.Handled)
                 {
                     bool handled = false;
                     curtain.HideCurUIElement(ref handled);
                     e.Handled = handled;
                 }
-                else
-                    curtain.DoKeyDown(e);
             };
             SourceInitialized += (s, e) =>
             {
