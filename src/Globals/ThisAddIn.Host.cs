@@ -136,7 +136,7 @@ namespace RainClassroom.Globals
 
         /// <summary>
         /// The show's keys go to the curtain first; Enter that nothing takes opens the menu when
-        /// no panel is open.
+        /// no panel is open, and W opens or closes the whiteboard (the host's button for it).
         /// </summary>
         private static void SlideShowWnd_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
@@ -148,6 +148,11 @@ namespace RainClassroom.Globals
             if (!handled && key == System.Windows.Forms.Keys.Return && curtain.CanMenuActive)
             {
                 curtain.ShowMenu();
+                handled = true;
+            }
+            else if (!handled && key == System.Windows.Forms.Keys.W)
+            {
+                curtain.WhiteBoardBtn_Click(null, null);
                 handled = true;
             }
             e.Handled = handled;
