@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Globalization;
 
 namespace RainClassroom
@@ -7,7 +6,7 @@ namespace RainClassroom
     /// <summary>
     /// An entry of the paper library: a folder, a paper, or a quiz sent from a paper.
     /// </summary>
-    public class PaperQuizInfo : INotifyPropertyChanged
+    public class PaperQuizInfo : Rain.Data.NotifyBase
     {
         private string _cdTime;
 
@@ -34,23 +33,7 @@ namespace RainClassroom
         public string CDTime
         {
             get { return _cdTime; }
-            set
-            {
-                if (value != _cdTime)
-                {
-                    _cdTime = value;
-                    OnPropertyChanged(new PropertyChangedEventArgs("CDTime"));
-                }
-            }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-        public void OnPropertyChanged(PropertyChangedEventArgs e)
-        {
-            if (PropertyChanged != null)
-            {
-                PropertyChanged(this, e);
-            }
+            set { Set(ref _cdTime, value); }
         }
     }
 }

@@ -1,11 +1,9 @@
-using System.ComponentModel;
-
 namespace RainClassroom.Lesson
 {
     /// <summary>
     /// A slide of the presentation: its ids, its doubt count (shown in the thumbnails) and its problem.
     /// </summary>
-    public class Slide : INotifyPropertyChanged
+    public class Slide : Rain.Data.NotifyBase
     {
         private int _doubtCount;
 
@@ -17,23 +15,7 @@ namespace RainClassroom.Lesson
         public int Doubt_Count
         {
             get { return _doubtCount; }
-            set
-            {
-                if (value != _doubtCount)
-                {
-                    _doubtCount = value;
-                    OnPropertyChanged(new PropertyChangedEventArgs("Doubt_Count"));
-                }
-            }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-        public void OnPropertyChanged(PropertyChangedEventArgs e)
-        {
-            if (PropertyChanged != null)
-            {
-                PropertyChanged(this, e);
-            }
+            set { Set(ref _doubtCount, value); }
         }
     }
 }
