@@ -131,7 +131,9 @@ namespace RainClassroom.Globals
             HostState.Show = null;
             curtain.ClosePotServer();
             curtain.CloseLive();
-            UIWindows.NTWin.Close();
+            // The overlay is owned by the show window, so it is usually destroyed (and
+            // UIWindows.NTWin cleared) before the show's end is raised.
+            UIWindows.NTWin?.Close();
         }
 
         /// <summary>
