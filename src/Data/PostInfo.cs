@@ -1,9 +1,9 @@
 namespace RainClassroom
 {
     /// <summary>
-    /// A student's post (投稿): its text, picture address and author.
+    /// A student's item shown as text and picture: its text, picture address and author.
     /// </summary>
-    public class PostInfo
+    public class PicTextInfo
     {
         public int ID { get; set; }
         public bool IsSend { get; set; }
@@ -13,14 +13,16 @@ namespace RainClassroom
     }
 
     /// <summary>
-    /// A student's reply to a short-answer problem: its text, picture address and author.
+    /// A student's post (投稿).
     /// </summary>
-    public class SubjQuesReplyInfo
+    public class PostInfo : PicTextInfo
     {
-        public int ID { get; set; }
-        public bool IsSend { get; set; }
-        public string Content { get; set; }
-        public string PicUrl { get; set; }
-        public string UserName { get; set; }
+    }
+
+    /// <summary>
+    /// A student's reply to a short-answer problem.
+    /// </summary>
+    public class SubjQuesReplyInfo : PicTextInfo
+    {
     }
 }

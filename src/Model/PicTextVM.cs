@@ -143,15 +143,15 @@ namespace RainClassroom
         }
 
         /// <summary>
-        /// Shows one item (picture first when there is one); an item that is absent (hasItem false) empties the view.
+        /// Shows one item (picture first when there is one); a null item empties the view.
         /// </summary>
-        protected void SetItem(bool hasItem, int itemId, bool isSend, string content, string url)
+        protected void SetItem(PicTextInfo item)
         {
-            ID = hasItem ? itemId : 0;
-            Text = hasItem ? content : null;
-            PicUrl = hasItem ? url : null;
+            ID = item != null ? item.ID : 0;
+            Text = item != null ? item.Content : null;
+            PicUrl = item != null ? item.PicUrl : null;
             ShowPic = HasPic;
-            SendEnable = hasItem && !isSend;
+            SendEnable = item != null && !item.IsSend;
             ClearStatus();
         }
     }
@@ -163,14 +163,7 @@ namespace Rain.Data
     {
         public void SetModel(RainClassroom.PostInfo item)
         {
-            if (item == null)
-            {
-                SetItem(false, 0, false, null, null);
-            }
-            else
-            {
-                SetItem(true, item.ID, item.IsSend, item.Content, item.PicUrl);
-            }
+            SetItem(item);
         }
     }
 
@@ -178,14 +171,7 @@ namespace Rain.Data
     {
         public void SetModel(RainClassroom.SubjQuesReplyInfo item)
         {
-            if (item == null)
-            {
-                SetItem(false, 0, false, null, null);
-            }
-            else
-            {
-                SetItem(true, item.ID, item.IsSend, item.Content, item.PicUrl);
-            }
+            SetItem(item);
         }
     }
 }
