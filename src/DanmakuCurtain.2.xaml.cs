@@ -233,7 +233,7 @@ namespace Rain
             // rejected with 401.
             this.colChartUpdateTimer.Change(-1, -1);
 
-            if (RainGlobals.ThisAddIn.ActivePres != null && ProblemSlide != null && ProblemSlide.Problem != null)
+            if (RainGlobals.ThisAddIn.ActivePres != null && ProblemSlide != null && ProblemSlide.Problem != null && ProblemSlide.Problem.RM != null)
             {
                 RainProblem problem = ProblemSlide.Problem;
 
@@ -979,7 +979,6 @@ namespace Rain
             {
                 ProblemSlide = slide;
             }
-            SwitchSendStatus();
 
             this.sendViewbox.Width = w;
             this.sendViewbox.Height = h;
@@ -999,6 +998,7 @@ namespace Rain
             {
                 synCountDownTimer.Change(0, 500);
             }
+            SwitchSendStatus();
         }
         public void SetBtnVisible(bool state)
         {

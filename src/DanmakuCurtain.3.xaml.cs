@@ -909,11 +909,11 @@ namespace Rain
                     break;
                 case "danmuon":
                     ThisAddIn.TurnOnDanmu(true);
-                    DanmuSwitch(item);
+                    DanmuSwitch(ThisAddIn.ActiveLesson.DanmuOn);
                     break;
                 case "danmuoff":
                     ThisAddIn.TurnOnDanmu(false);
-                    DanmuSwitch(item);
+                    DanmuSwitch(ThisAddIn.ActiveLesson.DanmuOn);
                     break;
                 case "rollingcall":
                     ShowRollCallReady(ThisAddIn.Participations.Count);

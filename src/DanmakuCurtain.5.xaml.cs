@@ -673,6 +673,8 @@ namespace Rain
                 if (_LiveForm.CloseLive())
                 {
                     liveON = false;
+                    // CloseLive gives the microphone its volume back, so live ends unmuted.
+                    SwitchMuteStatus(false);
                     SwitchLiveStatus(liveON);
                 }
             }

@@ -404,12 +404,12 @@ namespace Rain
             int id = Convert.ToInt32(curPage.Tag);
 
             // The most recently added stroke is taken as the one just drawn and is sent whole.
-            Stroke lastStroke = curPage.Strokes.Last();
-            Color lastStrokeColor = lastStroke.DrawingAttributes.Color;
-            // The colour is written as #RRGGBB hex. For example, (208, 2, 27) becomes "#D0021B".
-            string chartcolor = "#" + lastStrokeColor.R.ToString("X2") + lastStrokeColor.G.ToString("X2") + lastStrokeColor.B.ToString("X2");
+            Stroke lastStroke = curPage.Strokes.LastOrDefault();
             if (lastStroke != null && lastStroke.StylusPoints.Count > 0)
             {
+                Color lastStrokeColor = lastStroke.DrawingAttributes.Color;
+                // The colour is written as #RRGGBB hex. For example, (208, 2, 27) becomes "#D0021B".
+                string chartcolor = "#" + lastStrokeColor.R.ToString("X2") + lastStrokeColor.G.ToString("X2") + lastStrokeColor.B.ToString("X2");
                 List<StrokePoint> strokePoints = new List<StrokePoint>();
                 string action = "write";
                 // Erasing is drawn as white ink. Any white stroke is reported to the server as
