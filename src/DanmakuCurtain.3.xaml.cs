@@ -10,6 +10,7 @@ using Rain.Data;
 using RainClassroom;
 using RainClassroom.Globals;
 using RainClassroom.Problem;
+using RainData;
 
 namespace Rain
 {

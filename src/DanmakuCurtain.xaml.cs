@@ -12,6 +12,8 @@ using RainClassroom;
 using RainClassroom.Globals;
 using System.Linq;
 using RainClassroom.Lesson;
+using NAudio.Wave;
+using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Net.Configuration;
 using WindowPos = System.Collections.Generic.KeyValuePair<System.Windows.Point, System.Windows.Point>;
@@ -19,6 +21,9 @@ using SelectedStroke = System.Collections.Generic.KeyValuePair<System.Windows.In
 using System.Windows.Threading;
 using RainClassroom.Pot;
 using System.Linq.Expressions;
+using RainData;
+using NAudio.CoreAudioApi;
+using NAudio.Wave.SampleProviders;
 using RainData.Properties;
 using System.Windows.Media.Animation;
 using System.Net.Mime;

@@ -110,22 +110,10 @@ namespace RainClassroom
             KeyDown += (s, e) =>
             {
                 if (e.Key == Key.Escape)
+                {
                     Close();
-                else if (e.Key == Key.Space)
-                    TogglePause();
+                }
             };
-            MouseLeftButtonUp += (s, e) => TogglePause();
-        }
-
-        private bool paused;
-
-        private void TogglePause()
-        {
-            if (paused)
-                player.Play();
-            else
-                player.Pause();
-            paused = !paused;
         }
     }
 }

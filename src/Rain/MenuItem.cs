@@ -15,7 +15,6 @@ namespace Rain
         public MenuItem(string tkey, string pkey, object panel, string command, bool isMain)
         {
             SetSwitch(tkey, pkey, command, panel);
-            IsMain = isMain;
         }
 
         public string Command
@@ -25,8 +24,6 @@ namespace Rain
         }
 
         public object Panel { get; private set; }
-
-        public bool IsMain { get; private set; }
 
         /// <summary>
         /// 未读数（0 不显示）。
