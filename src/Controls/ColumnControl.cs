@@ -59,6 +59,9 @@ namespace RainClassroom
             root.Children.Add(rows);
             root.Children.Add(btnPanel);
             Content = root;
+            // 自带底色和字色：缩小放在幻灯片上和放大在深色面板上都看得清
+            Background = Brushes.White;
+            Foreground = Brushes.Black;
         }
 
         public event ColumnControlRoutedEventHandler ScaleEnlarge
@@ -79,7 +82,7 @@ namespace RainClassroom
             set { isVerticle = value; }
         }
 
-        /// <summary>为 true 时标出 CompareColumn 中的正确答案。</summary>
+        /// <summary>多选题：正确答案是 CompareColumn 各项合成的一个组合，答案行连写（如 ✓ AC）；须在 CompareColumn 之前设置。</summary>
         public bool IsComColVisible
         {
             get { return isComColVisible; }
@@ -93,11 +96,11 @@ namespace RainClassroom
             set
             {
                 compare = value ?? new List<string>();
-                descript.Text = "\u2713 " + string.Join("  ", compare);
+                descript.Text = "\u2713 " + string.Join(isComColVisible ? "" : "  ", compare);
             }
         }
 
-        /// <summary>正确答案的文字行。</summary>
+        /// <summary>正确答案的文字行；显示时柱子上也标出正确答案。</summary>
         public Visibility DescriptVisible
         {
             get { return descript.Visibility; }
@@ -147,7 +150,7 @@ namespace RainClassroom
             for (int i = 0; i < collection.Count; i++)
             {
                 var kv = collection[i];
-                bool right = isComColVisible && compare.Contains(kv.Key);
+                bool right = descript.Visibility == Visibility.Visible && compare.Contains(kv.Key);
                 var bar = new Border { Background = right ? RightBrush : BarBrush, CornerRadius = new CornerRadius(2) };
                 var count = new TextBlock { Text = kv.Value.ToString(), FontSize = 18, Margin = new Thickness(6) };
                 var label = new TextBlock { Text = kv.Key, FontSize = 18, TextTrimming = TextTrimming.CharacterEllipsis, Foreground = right ? RightBrush : Brushes.Black, Margin = new Thickness(6) };
