@@ -9,5 +9,10 @@ namespace Rain
         {
             DoControlAction(tag);
         }
+
+        bool RainClassroom.ICurtainCalls.RollCallOpen
+        {
+            get { return callGrid.Visibility == System.Windows.Visibility.Visible; }
+        }
     }
 }

@@ -78,6 +78,12 @@ namespace RainClassroom
                     curtain.HideCurUIElement(ref handled);
                     e.Handled = handled;
                 }
+                // 白板打开时焦点在本窗口，W 在这里关闭白板（放映窗口上 W 打开或关闭）
+                else if (e.Key == System.Windows.Input.Key.W && !e.Handled && curtain.boardGrid.Visibility == Visibility.Visible)
+                {
+                    curtain.WhiteBoardBtn_Click(null, null);
+                    e.Handled = true;
+                }
             };
             SourceInitialized += (s, e) =>
             {

@@ -18,6 +18,8 @@ namespace RainClassroom
         void ShowSubjQuesReply(int lessonid, int spid, int msgid, bool showProfile);
         void RollStop(int lessonid, int? msgid, int uid, long dt);
         void ShowRollCallStart(int lessonid, int? msgid);
+        void ShowRollCallReady(int num);
+        bool RollCallOpen { get; }
         void SetProblemTime(bool isSend, DateTime? endTime, DateTime? startTime);
         void QuizSended();
         void QuizCollected();
@@ -49,11 +51,12 @@ namespace RainClassroom
                 case "showpost":
                     curtain.ShowPost((int)m["lessonid"], (int)m["postid"], (bool)m["showprofile"]);
                     break;
-                case "postsend":
-                    curtain.PostSend(ThisAddIn.ActiveLesson.ID, (int)m["postid"], (bool)m["issend"]);
+                // A post or reply sent to the class, by the phone or by the add-in (SendPost, SendSubjReply).
+                case "sendpost":
+                    curtain.PostSend(ThisAddIn.ActiveLesson.ID, (int)m["postid"], true);
                     break;
-                case "subjreplysend":
-                    curtain.SubjQuesReplySend(ThisAddIn.ActiveLesson.ID, (int)m["spid"], (bool)m["issend"]);
+                case "sendsproblem":
+                    curtain.SubjQuesReplySend(ThisAddIn.ActiveLesson.ID, (int)m["replyid"], true);
                     break;
                 case "showsubjreply":
                     curtain.ShowSubjQuesReply((int)m["lessonid"], (int)m["spid"], (int)m["msgid"], (bool)m["showprofile"]);
@@ -62,6 +65,11 @@ namespace RainClassroom
                     curtain.RollStop(ThisAddIn.ActiveLesson.ID, (int?)m["msgid"], (int)m["uid"], (long?)m["dt"] ?? 0);
                     break;
                 case "rollcallstart":
+                    // The roll-call panel is opened first when it isn't open.
+                    if (!curtain.RollCallOpen)
+                    {
+                        curtain.ShowRollCallReady(ThisAddIn.Participations.Count);
+                    }
                     curtain.ShowRollCallStart((int)m["lessonid"], (int?)m["msgid"]);
                     break;
                 case "problemtime":

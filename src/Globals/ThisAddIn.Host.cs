@@ -56,6 +56,8 @@ namespace RainClassroom.Globals
             wn.PreviewKeyDown += SlideShowWnd_PreviewKeyDown;
             var settings = ConfigurationManager.AppSettings;
             RainUser.Load(int.Parse(settings["UserID"]), settings["Auth"]);
+            // The teacher's language (appSettings Language, zh-CN or en-US); Chinese when absent.
+            LanguageHelperObj.SetLanguage(settings["Language"] ?? "zh-CN");
             ActiveLesson = RainLesson.Load(int.Parse(settings["LessonID"]));
             ActivePres = RainPresentation.Load(ActiveLesson.ID);
             Participations = ParticipationList.Load(ActiveLesson.ID);
@@ -73,6 +75,7 @@ namespace RainClassroom.Globals
             var curtain = new Rain.DanmakuCurtain();
             var ntWin = new NTWin(curtain, wn.HWND);
             curtain.SetParent(ntWin);
+            curtain.SetLange();
             // The menu entry and the magic box button start as "turn comments on".
             curtain.DanmuSwitch(ActiveLesson.DanmuOn);
             // Shown first: it then covers the show window, whose size the curtain takes.

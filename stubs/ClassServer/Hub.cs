@@ -8,7 +8,8 @@ namespace ClassServer
     /// <summary>
     /// The lesson's websockets: each message is relayed to the other sockets of the same lesson;
     /// those that change the state (a post or reply marked sent, a roll call started or paused,
-    /// a new comment) are applied first.
+    /// a new comment, the comment switch) are applied first; a new comment is dropped while the
+    /// lesson's comments are off.
     /// </summary>
     public class Hub
     {
@@ -40,8 +41,15 @@ namespace ClassServer
                     } while (!r.EndOfMessage);
                     string text = Encoding.UTF8.GetString(ms.ToArray());
                     JsonObject reply = Apply(lessonId, text);
+                    if (reply == Dropped)
+                    {
+                        continue;
+                    }
                     await Relay(lessonId, ws, text);
-                    if (reply != null) await Send(new[] { ws }, reply.ToJsonString());
+                    if (reply != null)
+                    {
+                        Broadcast(lessonId, reply);
+                    }
                 }
             }
             catch (WebSocketException) { }
@@ -51,7 +59,10 @@ namespace ClassServer
             }
         }
 
-        /// <summary>Applies a message to the state; returns the answer to its sender, if any.</summary>
+        /// <summary>A message that is neither stored nor relayed (a new comment while comments are off).</summary>
+        static readonly JsonObject Dropped = new JsonObject();
+
+        /// <summary>Applies a message to the state; returns the answer to every socket of the lesson, if any, or Dropped.</summary>
         JsonObject Apply(int lessonId, string text)
         {
             JsonObject m;
@@ -73,6 +84,10 @@ namespace ClassServer
                         if (reply != null) reply["is_send"] = true;
                         break;
                     case "newdanmu":
+                        if (!(bool)lesson["danmu_on"])
+                        {
+                            return Dropped;
+                        }
                         state.Array("danmus").Add(new JsonObject
                         {
                             ["id"] = (int?)m["danmuid"] ?? state.NextId("danmus"),
@@ -82,11 +97,14 @@ namespace ClassServer
                             ["time"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")
                         });
                         break;
+                    case "danmuswitch":
+                        lesson["danmu_on"] = (bool)m["on"];
+                        break;
                     case "callstarted":
                         lesson["rolling"] = true;
                         break;
                     case "callpause":
-                        // 暂停请求：由服务器选出一名学生，答 rollstop
+                        // 暂停请求：由服务器选出一名学生，向本课所有连接答 rollstop
                         var students = state.Array("students");
                         return new JsonObject
                         {

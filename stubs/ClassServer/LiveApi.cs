@@ -58,7 +58,7 @@ namespace ClassServer
                 {
                     long bytes = (long?)lesson["live_bytes"] ?? 0;
                     lesson["live_on"] = false;
-                    lesson["live_bytes"] = 0;
+                    lesson["live_bytes"] = 0L;
                     return Json(new JsonObject { ["OK"] = true, ["Bytes"] = bytes });
                 }
             });

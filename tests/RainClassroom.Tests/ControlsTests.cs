@@ -51,15 +51,18 @@ namespace RainClassroom.Tests
         }
 
         [Fact]
-        public void Live_PermissionAudioAndStop()
+        public void Live_PermissionAudioAndStop_TwoLivesInARow()
         {
             StubServer.SignIn();
             var live = new LiveSession();
             Assert.True(live.CheckPermission());
-            live.Start();
-            live.Enqueue(new byte[32000]);
-            live.Enqueue(new byte[100]);
-            Assert.True(live.Stop());
+            for (int i = 0; i < 2; i++)
+            {
+                live.Start();
+                live.Enqueue(new byte[32000]);
+                live.Enqueue(new byte[100]);
+                Assert.True(live.Stop());
+            }
 
             ThisAddIn.ActiveLesson = new RainLesson(999);
             Assert.False(live.CheckPermission());

@@ -21,6 +21,8 @@ namespace RainClassroom.Tests
             public void ShowSubjQuesReply(int lessonid, int spid, int msgid, bool showProfile) { Add("ShowSubjQuesReply", lessonid, spid, msgid, showProfile); }
             public void RollStop(int lessonid, int? msgid, int uid, long dt) { Add("RollStop", lessonid, msgid, uid, dt); }
             public void ShowRollCallStart(int lessonid, int? msgid) { Add("ShowRollCallStart", lessonid, msgid); }
+            public void ShowRollCallReady(int num) { Add("ShowRollCallReady", num); }
+            public bool RollCallOpen { get { return false; } }
             public void SetProblemTime(bool isSend, DateTime? endTime, DateTime? startTime) { Add("SetProblemTime", isSend, endTime?.ToString("u"), startTime?.ToString("u")); }
             public void QuizSended() { Add("QuizSended"); }
             public void QuizCollected() { Add("QuizCollected"); }
@@ -57,6 +59,24 @@ namespace RainClassroom.Tests
 
             Assert.True(Globals.ThisAddIn.ActiveLesson.DanmuOn);
             Assert.Equal(new[] { "DanmuSwitch True" }, curtain.Calls);
+        }
+
+        [Fact]
+        public void PostSentFromTheSecondSocket_ReachesPostSend()
+        {
+            StubServer.SignIn();
+            var addIn = StubServer.Connect(out var inbox);
+            var phone = StubServer.Connect(out _);
+            // post 6003 is already sent in data.json, so the server's state stays as it was
+            phone.Send(new { op = "sendpost", lessonid = StubServer.LessonId, postid = 6003 });
+            var msg = StubServer.Await(inbox, "sendpost");
+            addIn.Close();
+            phone.Close();
+            var curtain = new Curtain();
+
+            CurtainMessages.Dispatch(msg, curtain);
+
+            Assert.Equal(new[] { "PostSend 1001 6003 True" }, curtain.Calls);
         }
     }
 }

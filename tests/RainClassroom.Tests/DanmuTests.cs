@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Rain;
 using RainClassroom.Globals;
 using Xunit;
@@ -20,6 +22,27 @@ namespace RainClassroom.Tests
             Assert.Equal(25, dm.DanmuCollection.Count);
             Assert.Equal(Enumerable.Range(100, 25), dm.DanmuList.Select(p => p.Key).OrderBy(k => k));
             Assert.Equal("老师好", dm.DanmuCollection[100]);
+        }
+
+        [Fact]
+        public void NewDanmu_WhileCommentsOff_IsNeitherRelayedNorListed()
+        {
+            StubServer.SignIn();
+            var phone = StubServer.Connect(out _);
+            var addIn = StubServer.Connect(out var inbox);
+            phone.Send(new { op = "danmuswitch", lessonid = StubServer.LessonId, on = false });
+            phone.Send(new { op = "newdanmu", lessonid = StubServer.LessonId, uid = 2001, text = "comments off" });
+            phone.Send(new { op = "danmuswitch", lessonid = StubServer.LessonId, on = true });
+
+            // the next message after the switch off is the switch back on, not the comment
+            Assert.False((bool)StubServer.Await(inbox, "danmuswitch")["on"]);
+            JObject next;
+            Assert.True(inbox.TryTake(out next, TimeSpan.FromSeconds(5)));
+            phone.Close();
+            addIn.Close();
+            Assert.Equal("danmuswitch", (string)next["op"]);
+            ThisAddIn.ActiveLesson.DM.GetDanmuList();
+            Assert.DoesNotContain("comments off", ThisAddIn.ActiveLesson.DM.DanmuCollection.Values);
         }
 
         [Fact]
