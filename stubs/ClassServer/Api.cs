@@ -6,22 +6,22 @@ namespace ClassServer
     public static class Api
     {
         /// <summary>Maps a POST path whose JSON body is handed to the handler under the state's lock.</summary>
-        static void Post(WebApplication app, State state, string path, Func<JsonObject, HttpRequest, IResult> handler)
+        internal static void Post(WebApplication app, State state, string path, Func<JsonObject, HttpRequest, IResult> handler)
         {
             app.MapPost(path, async (HttpRequest req) =>
             {
-                var body = (await JsonNode.ParseAsync(req.Body))?.AsObject() ?? new JsonObject();
+                JsonObject body = (await JsonNode.ParseAsync(req.Body))?.AsObject() ?? new JsonObject();
                 lock (state.Lock) return handler(body, req);
             });
         }
 
-        static IResult Ok(JsonObject o)
+        internal static IResult Ok(JsonObject o)
         {
             o["OK"] = true;
             return Results.Text(o.ToJsonString(), "application/json");
         }
 
-        static IResult Fail(int status, string msg)
+        internal static IResult Fail(int status, string msg)
         {
             return Results.Text(new JsonObject { ["OK"] = false, ["Status"] = status, ["Msg"] = msg }.ToJsonString(), "application/json", null, status);
         }
@@ -56,7 +56,6 @@ namespace ClassServer
             state.Hub.Broadcast(state.LessonOfProblem((int)p["id"]), new JsonObject
             {
                 ["op"] = "problemtime",
-                ["problemid"] = (int)p["id"],
                 ["issend"] = (bool)p["is_send"],
                 ["starttime"] = p["start_time"]?.DeepClone(),
                 ["endtime"] = p["end_time"]?.DeepClone()
@@ -90,9 +89,9 @@ namespace ClassServer
             Post(app, state, "/api/lesson/danmu_list", (b, _) =>
             {
                 int lessonId = (int)b["lesson_id"], fromId = (int)b["from_id"], num = (int)b["num"];
-                var older = state.Array("danmus").Where(d => (int)d["lesson_id"] == lessonId && (int)d["id"] < fromId)
+                List<JsonNode> older = state.Array("danmus").Where(d => (int)d["lesson_id"] == lessonId && (int)d["id"] < fromId)
                     .OrderByDescending(d => (int)d["id"]).ToList();
-                var page = new JsonArray(older.Take(num).Select(d => (JsonNode)new JsonObject
+                JsonArray page = new JsonArray(older.Take(num).Select(d => (JsonNode)new JsonObject
                 {
                     ["ID"] = (int)d["id"],
                     ["Message"] = (string)d["message"],
@@ -105,12 +104,14 @@ namespace ClassServer
             // 用户设置
             Post(app, state, "/api/user/info", (b, _) =>
             {
-                var t = state.Root["teacher"];
-                if ((int)b["user_id"] != (int)t["id"]) return Fail(404, "no such user");
-                var s = t["settings"];
+                JsonNode t = state.Root["teacher"];
+                if ((int)b["user_id"] != (int)t["id"])
+                {
+                    return Fail(404, "no such user");
+                }
+                JsonNode s = t["settings"];
                 return Ok(new JsonObject
                 {
-                    ["UserID"] = (int)t["id"],
                     ["Settings"] = new JsonObject
                     {
                         ["problem_show_answer"] = (bool)s["problem_show_answer"],
@@ -123,11 +124,13 @@ namespace ClassServer
             // 课程：邀请码与加入地址（地址取自请求的主机）
             Post(app, state, "/api/lesson/info", (b, req) =>
             {
-                var l = state.Find("lessons", "id", (int)b["lesson_id"]);
-                if (l == null) return Fail(404, "no such lesson");
+                JsonObject l = state.Find("lessons", "id", (int)b["lesson_id"]);
+                if (l == null)
+                {
+                    return Fail(404, "no such lesson");
+                }
                 return Ok(new JsonObject
                 {
-                    ["ID"] = (int)l["id"],
                     ["DanmuOn"] = (bool)l["danmu_on"],
                     ["InviteCode"] = (string)l["invite_code"],
                     ["JoinUrl"] = req.Scheme + "://" + req.Host + "/join/" + (string)l["invite_code"]
@@ -137,8 +140,11 @@ namespace ClassServer
             // 课程的课件：各页及其问题
             Post(app, state, "/api/lesson/presentation", (b, _) =>
             {
-                var pr = state.Array("presentations").FirstOrDefault(p => (int)p["lesson_id"] == (int)b["lesson_id"]);
-                if (pr == null) return Fail(404, "no presentation");
+                JsonNode pr = state.Array("presentations").FirstOrDefault(p => (int)p["lesson_id"] == (int)b["lesson_id"]);
+                if (pr == null)
+                {
+                    return Fail(404, "no presentation");
+                }
                 return Ok(new JsonObject
                 {
                     ["PresentationID"] = (int)pr["id"],
@@ -154,8 +160,11 @@ namespace ClassServer
 
             Post(app, state, "/api/show_teacher_ppt", (b, _) =>
             {
-                var pr = state.Find("presentations", "id", (int)b["presentationID"]);
-                if (pr == null) return Fail(404, "no presentation");
+                JsonObject pr = state.Find("presentations", "id", (int)b["presentationID"]);
+                if (pr == null)
+                {
+                    return Fail(404, "no presentation");
+                }
                 return Ok(new JsonObject
                 {
                     ["LessonSlides"] = Arr(pr["slides"].AsArray().Select(s => (JsonNode)new JsonObject { ["ID"] = (int)s["id"], ["Doubt_Count"] = (int)s["doubt_count"] }))
@@ -166,17 +175,23 @@ namespace ClassServer
             {
                 lock (state.Lock)
                 {
-                    var v = state.Find("videos", "id", id);
-                    if (v == null) return Fail(404, "no such video");
-                    return Ok(new JsonObject { ["ID"] = id, ["URL"] = req.Scheme + "://" + req.Host + (string)v["url"], ["Title"] = (string)v["title"] });
+                    JsonObject v = state.Find("videos", "id", id);
+                    if (v == null)
+                    {
+                        return Fail(404, "no such video");
+                    }
+                    return Ok(new JsonObject { ["ID"] = id, ["URL"] = req.Scheme + "://" + req.Host + (string)v["url"] });
                 }
             });
 
             // 发送问题：limit 秒（-1 不限时），记下开始与结束时间；已发送过的答 201 并重新计时
             Post(app, state, "/api/lesson_unlock_problem", (b, _) =>
             {
-                var p = state.Find("problems", "id", (int)b["problem_id"]);
-                if (p == null) return Fail(404, "no such problem");
+                JsonObject p = state.Find("problems", "id", (int)b["problem_id"]);
+                if (p == null)
+                {
+                    return Fail(404, "no such problem");
+                }
                 bool again = (bool)p["is_send"];
                 int limit = (int)b["limit"];
                 DateTime now = DateTime.UtcNow;
@@ -190,8 +205,11 @@ namespace ClassServer
             // 延时（extendtime：从现在起 lesson_limit 秒，-1 不限时）或立即结束（problemfinished）
             Post(app, state, "/api/lesson/ppt_delay_problem", (b, _) =>
             {
-                var p = state.Find("problems", "id", (int)b["problem_id"]);
-                if (p == null || !(bool)p["is_send"]) return Fail(400, "problem not sent");
+                JsonObject p = state.Find("problems", "id", (int)b["problem_id"]);
+                if (p == null || !(bool)p["is_send"])
+                {
+                    return Fail(400, "problem not sent");
+                }
                 string cmd = (string)b["cmd"];
                 if (cmd == "extendtime")
                 {
@@ -202,7 +220,10 @@ namespace ClassServer
                 {
                     p["end_time"] = Utc(DateTime.UtcNow);
                 }
-                else return Fail(400, "unknown cmd");
+                else
+                {
+                    return Fail(400, "unknown cmd");
+                }
                 ProblemTime(state, p);
                 return Ok(new JsonObject());
             });
@@ -210,16 +231,18 @@ namespace ClassServer
             // 作答统计：只计已发送的问题；选择/投票按选项，填空按答案文本
             Post(app, state, "/api/lesson/problem_result", (b, _) =>
             {
-                var p = state.Find("problems", "id", (int)b["problem_id"]);
-                if (p == null) return Fail(404, "no such problem");
-                var given = (bool)p["is_send"]
+                JsonObject p = state.Find("problems", "id", (int)b["problem_id"]);
+                if (p == null)
+                {
+                    return Fail(404, "no such problem");
+                }
+                List<string> given = (bool)p["is_send"]
                     ? state.Array("answers").Where(a => (int)a["problem_id"] == (int)p["id"]).SelectMany(a => a["answer"].AsArray().Select(x => (string)x)).ToList()
                     : new List<string>();
-                var options = p["options"].AsArray().Select(x => (string)x).ToList();
-                var keys = options.Count > 0 ? options : given.Distinct().OrderByDescending(k => given.Count(g => g == k)).ThenBy(k => k).ToList();
+                List<string> options = p["options"].AsArray().Select(x => (string)x).ToList();
+                List<string> keys = options.Count > 0 ? options : given.Distinct().OrderByDescending(k => given.Count(g => g == k)).ThenBy(k => k).ToList();
                 return Ok(new JsonObject
                 {
-                    ["ProblemID"] = (int)p["id"],
                     ["Collection"] = Counts(keys.Select(k => new KeyValuePair<string, int>(k, given.Count(g => g == k)))),
                     ["CompareCol"] = p["answer"].DeepClone()
                 });
@@ -229,10 +252,16 @@ namespace ClassServer
             Post(app, state, "/api/lesson/post_list", (b, _) =>
             {
                 int lessonId = (int)b["lesson_id"], postId = (int)b["post_id"];
-                var l = state.Find("lessons", "id", lessonId);
-                if (l == null) return Fail(404, "no such lesson");
-                var posts = state.Array("posts").Where(p => (int)p["lesson_id"] == lessonId).OrderByDescending(p => (int)p["id"]).ToList();
-                foreach (var p in posts.Where(p => postId < 0 || (int)p["id"] == postId)) p["read"] = true;
+                JsonObject l = state.Find("lessons", "id", lessonId);
+                if (l == null)
+                {
+                    return Fail(404, "no such lesson");
+                }
+                List<JsonNode> posts = state.Array("posts").Where(p => (int)p["lesson_id"] == lessonId).OrderByDescending(p => (int)p["id"]).ToList();
+                foreach (JsonNode p in posts.Where(p => postId < 0 || (int)p["id"] == postId))
+                {
+                    p["read"] = true;
+                }
                 return Ok(new JsonObject
                 {
                     ["ShowProfile"] = (bool)l["show_profile"],
@@ -248,8 +277,11 @@ namespace ClassServer
             // 主观题回答
             Post(app, state, "/api/lesson/subjective_replies", (b, _) =>
             {
-                var l = state.Find("lessons", "id", (int)b["lesson_id"]);
-                if (l == null) return Fail(404, "no such lesson");
+                JsonObject l = state.Find("lessons", "id", (int)b["lesson_id"]);
+                if (l == null)
+                {
+                    return Fail(404, "no such lesson");
+                }
                 return Ok(new JsonObject
                 {
                     ["ShowProfile"] = (bool)l["show_profile"],
@@ -260,8 +292,11 @@ namespace ClassServer
             // 点名名单与已点到的学生（最近的在前）
             Post(app, state, "/api/lesson/students", (b, _) =>
             {
-                var l = state.Find("lessons", "id", (int)b["lesson_id"]);
-                if (l == null) return Fail(404, "no such lesson");
+                JsonObject l = state.Find("lessons", "id", (int)b["lesson_id"]);
+                if (l == null)
+                {
+                    return Fail(404, "no such lesson");
+                }
                 return Ok(new JsonObject
                 {
                     ["Students"] = Arr(state.Array("students").Select(s => (JsonNode)new JsonObject { ["UID"] = (int)s["uid"], ["Name"] = (string)s["name"], ["SID"] = (string)s["sid"], ["Avatar"] = (string)s["avatar"] })),
@@ -273,7 +308,7 @@ namespace ClassServer
             Post(app, state, "/api/paper/directory", (b, _) =>
             {
                 int lessonId = (int)b["lesson_id"], folderId = (int)b["folder_id"];
-                var items = state.Array("paper_folders").Where(f => (int)f["parent_id"] == folderId).Select(f => (JsonNode)PaperItem(f, "folder"))
+                IEnumerable<JsonNode> items = state.Array("paper_folders").Where(f => (int)f["parent_id"] == folderId).Select(f => (JsonNode)PaperItem(f, "folder"))
                     .Concat(state.Array("quizzes").Where(q => (int)q["folder_id"] == folderId && (int)q["lesson_id"] == lessonId).OrderByDescending(q => (int)q["id"]).Select(q => (JsonNode)PaperItem(q, "quiz")))
                     .Concat(state.Array("papers").Where(p => (int)p["folder_id"] == folderId).Select(p => (JsonNode)PaperItem(p, "paper")));
                 return Ok(new JsonObject { ["Items"] = Arr(items) });
@@ -283,9 +318,12 @@ namespace ClassServer
             Post(app, state, "/api/paper/send", (b, _) =>
             {
                 int lessonId = (int)b["lesson_id"];
-                var p = state.Find("papers", "id", (int)b["paper_id"]);
-                if (p == null || state.Find("lessons", "id", lessonId) == null) return Fail(404, "no such paper or lesson");
-                var q = new JsonObject
+                JsonObject p = state.Find("papers", "id", (int)b["paper_id"]);
+                if (p == null || state.Find("lessons", "id", lessonId) == null)
+                {
+                    return Fail(404, "no such paper or lesson");
+                }
+                JsonObject q = new JsonObject
                 {
                     ["id"] = state.NextId("quizzes"),
                     ["paper_id"] = (int)p["id"],
@@ -299,18 +337,21 @@ namespace ClassServer
                     ["submissions"] = new JsonArray()
                 };
                 state.Array("quizzes").Add(q);
-                state.Hub.Broadcast(lessonId, new JsonObject { ["op"] = "quizsent", ["lessonid"] = lessonId, ["quizid"] = (int)q["id"] });
+                state.Hub.Broadcast(lessonId, new JsonObject { ["op"] = "quizsent" });
                 return Ok(new JsonObject { ["Item"] = PaperItem(q, "quiz") });
             });
 
             // 测验结果：按得分率分段计人数
             Post(app, state, "/api/quiz/quiz_result", (b, _) =>
             {
-                var q = state.Find("quizzes", "id", (int)b["quiz_id"]);
-                if (q == null) return Fail(404, "no such quiz");
+                JsonObject q = state.Find("quizzes", "id", (int)b["quiz_id"]);
+                if (q == null)
+                {
+                    return Fail(404, "no such quiz");
+                }
                 int total = (int)q["total"];
-                var percents = q["submissions"].AsArray().Select(s => total > 0 ? (int)s["score"] * 100 / total : 0).ToList();
-                var bands = new[] { ("0-59", 0, 59), ("60-69", 60, 69), ("70-79", 70, 79), ("80-89", 80, 89), ("90-100", 90, 100) };
+                List<int> percents = q["submissions"].AsArray().Select(s => total > 0 ? (int)s["score"] * 100 / total : 0).ToList();
+                (string, int, int)[] bands = new[] { ("0-59", 0, 59), ("60-69", 60, 69), ("70-79", 70, 79), ("80-89", 80, 89), ("90-100", 90, 100) };
                 return Ok(new JsonObject
                 {
                     ["HasScore"] = total > 0,
@@ -325,41 +366,47 @@ namespace ClassServer
             // 收卷
             Post(app, state, "/api/quiz/quiz_finish_pc", (b, _) =>
             {
-                var q = state.Find("quizzes", "id", (int)b["quiz_id"]);
-                if (q == null) return Fail(404, "no such quiz");
+                JsonObject q = state.Find("quizzes", "id", (int)b["quiz_id"]);
+                if (q == null)
+                {
+                    return Fail(404, "no such quiz");
+                }
                 if (!(bool)q["finished"])
                 {
                     q["finished"] = true;
                     q["deadline"] = Local(DateTime.Now);
                 }
-                state.Hub.Broadcast((int)q["lesson_id"], new JsonObject { ["op"] = "quizcollected", ["quizid"] = (int)q["id"] });
+                state.Hub.Broadcast((int)q["lesson_id"], new JsonObject { ["op"] = "quizcollected" });
                 return Ok(new JsonObject());
             });
 
             // 分享截屏与板书（地址来自上传）
-            Post(app, state, "/api/lesson/file_sharing/share_screenshot", (b, _) => Share(state, (int)b["LessonId"], "screenshot", (string)b["Url"]));
-            Post(app, state, "/api/lesson/file_sharing/share_board", (b, _) => Share(state, (int)b["lesson_id"], "board", (string)b["url"]));
+            Post(app, state, "/api/lesson/file_sharing/share_screenshot", (b, _) => Share(state, (int)b["LessonId"], (string)b["Url"]));
+            Post(app, state, "/api/lesson/file_sharing/share_board", (b, _) => Share(state, (int)b["lesson_id"], (string)b["url"]));
 
             // 白板：编号递增，保存笔迹
             Post(app, state, "/api/lesson/file_sharing/create_share_board_track", (b, _) =>
             {
                 int id = state.NextId("boards");
-                state.Array("boards").Add(new JsonObject { ["id"] = id, ["lesson_id"] = (int)b["lesson_id"], ["width"] = (double)b["width"], ["height"] = (double)b["height"], ["strokes"] = new JsonArray() });
+                state.Array("boards").Add(new JsonObject { ["id"] = id, ["lesson_id"] = (int)b["lesson_id"], ["strokes"] = new JsonArray() });
                 return Ok(new JsonObject { ["Data"] = new JsonObject { ["BoardID"] = id } });
             });
 
             Post(app, state, "/api/lesson/file_sharing/update_share_board_track", (b, _) =>
             {
-                var board = state.Find("boards", "id", (int)b["id"]);
-                if (board == null || (int)board["lesson_id"] != (int)b["lesson_id"]) return Fail(404, "no such board");
+                JsonObject board = state.Find("boards", "id", (int)b["id"]);
+                if (board == null || (int)board["lesson_id"] != (int)b["lesson_id"])
+                {
+                    return Fail(404, "no such board");
+                }
                 board["strokes"].AsArray().Add(b["data"]?.DeepClone());
-                return Ok(new JsonObject { ["Count"] = board["strokes"].AsArray().Count });
+                return Ok(new JsonObject());
             });
 
             // 上传：原始字节，存下并在 /files/ 下提供
             app.MapPost("/api/upload", async (HttpRequest req, string name) =>
             {
-                var ms = new MemoryStream();
+                MemoryStream ms = new MemoryStream();
                 await req.Body.CopyToAsync(ms);
                 string stored = Guid.NewGuid().ToString("N") + Path.GetExtension(name);
                 lock (state.Lock) state.Files[stored] = ms.ToArray();
@@ -370,16 +417,18 @@ namespace ClassServer
             {
                 lock (state.Lock)
                 {
-                    return state.Files.TryGetValue(name, out var bytes) ? Results.Bytes(bytes, "image/jpeg") : Results.NotFound();
+                    return state.Files.TryGetValue(name, out byte[] bytes) ? Results.Bytes(bytes, "image/jpeg") : Results.NotFound();
                 }
             });
         }
 
-        static IResult Share(State state, int lessonId, string type, string url)
+        static IResult Share(State state, int lessonId, string url)
         {
-            var l = state.Find("lessons", "id", lessonId);
-            if (l == null || string.IsNullOrEmpty(url)) return Fail(400, "no lesson or url");
-            l["shares"].AsArray().Add(new JsonObject { ["type"] = type, ["url"] = url });
+            JsonObject l = state.Find("lessons", "id", lessonId);
+            if (l == null || string.IsNullOrEmpty(url))
+            {
+                return Fail(400, "no lesson or url");
+            }
             return Ok(new JsonObject());
         }
     }

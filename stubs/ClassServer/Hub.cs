@@ -7,7 +7,7 @@ namespace ClassServer
 {
     /// <summary>
     /// The lesson's websockets: each message is relayed to the other sockets of the same lesson;
-    /// those that change the state (a post or reply marked sent, a roll call started or paused,
+    /// those that change the state (a post or reply marked sent, a roll call paused,
     /// a new comment, the comment switch) are applied first; a new comment is dropped while the
     /// lesson's comments are off.
     /// </summary>
@@ -26,17 +26,20 @@ namespace ClassServer
         public async Task Serve(int lessonId, WebSocket ws)
         {
             lock (sockets) sockets.Add((lessonId, ws));
-            var buffer = new byte[64 * 1024];
+            byte[] buffer = new byte[64 * 1024];
             try
             {
                 while (ws.State == WebSocketState.Open)
                 {
-                    var ms = new MemoryStream();
+                    MemoryStream ms = new MemoryStream();
                     WebSocketReceiveResult r;
                     do
                     {
                         r = await ws.ReceiveAsync(buffer, CancellationToken.None);
-                        if (r.MessageType == WebSocketMessageType.Close) return;
+                        if (r.MessageType == WebSocketMessageType.Close)
+                        {
+                            return;
+                        }
                         ms.Write(buffer, 0, r.Count);
                     } while (!r.EndOfMessage);
                     string text = Encoding.UTF8.GetString(ms.ToArray());
@@ -68,20 +71,32 @@ namespace ClassServer
             JsonObject m;
             try { m = JsonNode.Parse(text) as JsonObject; }
             catch (JsonException) { return null; }
-            if (m == null) return null;
+            if (m == null)
+            {
+                return null;
+            }
             lock (state.Lock)
             {
-                var lesson = state.Find("lessons", "id", lessonId);
-                if (lesson == null) return null;
+                JsonObject lesson = state.Find("lessons", "id", lessonId);
+                if (lesson == null)
+                {
+                    return null;
+                }
                 switch ((string)m["op"])
                 {
                     case "sendpost":
-                        var post = state.Find("posts", "id", (int)m["postid"]);
-                        if (post != null) post["is_send"] = true;
+                        JsonObject post = state.Find("posts", "id", (int)m["postid"]);
+                        if (post != null)
+                        {
+                            post["is_send"] = true;
+                        }
                         break;
                     case "sendsproblem":
-                        var reply = state.Find("replies", "id", (int)m["replyid"]);
-                        if (reply != null) reply["is_send"] = true;
+                        JsonObject reply = state.Find("replies", "id", (int)m["replyid"]);
+                        if (reply != null)
+                        {
+                            reply["is_send"] = true;
+                        }
                         break;
                     case "newdanmu":
                         if (!(bool)lesson["danmu_on"])
@@ -100,25 +115,23 @@ namespace ClassServer
                     case "danmuswitch":
                         lesson["danmu_on"] = (bool)m["on"];
                         break;
-                    case "callstarted":
-                        lesson["rolling"] = true;
-                        break;
                     case "callpause":
                         // 暂停请求：由服务器选出一名学生，向本课所有连接答 rollstop
-                        var students = state.Array("students");
+                        JsonArray students = state.Array("students");
                         return new JsonObject
                         {
                             ["op"] = "rollstop",
-                            ["lessonid"] = lessonId,
                             ["uid"] = (int)students[random.Next(students.Count)]["uid"],
                             ["dt"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()
                         };
                     case "callpaused":
-                        lesson["rolling"] = false;
-                        var called = lesson["called"].AsArray();
+                        JsonArray called = lesson["called"].AsArray();
                         int uid = (int)m["uid"];
-                        var old = called.FirstOrDefault(c => (int)c == uid);
-                        if (old != null) called.Remove(old);
+                        JsonNode old = called.FirstOrDefault(c => (int)c == uid);
+                        if (old != null)
+                        {
+                            called.Remove(old);
+                        }
                         called.Insert(0, uid);
                         break;
                 }
@@ -143,11 +156,11 @@ namespace ClassServer
 
         async Task Send(IEnumerable<WebSocket> targets, string text)
         {
-            var bytes = Encoding.UTF8.GetBytes(text);
+            byte[] bytes = Encoding.UTF8.GetBytes(text);
             await sendLock.WaitAsync();
             try
             {
-                foreach (var t in targets)
+                foreach (WebSocket t in targets)
                 {
                     try { await t.SendAsync(bytes, WebSocketMessageType.Text, true, CancellationToken.None); }
                     catch (WebSocketException) { }

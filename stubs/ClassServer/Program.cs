@@ -1,16 +1,16 @@
 // Stand-in for the class server, which can't be had: a small HTTP + websocket server that keeps
 // the lesson's state in memory, loaded at start from data.json. Every request except the
-// websocket handshake must carry the teacher's auth token in the Authorization header;
-// without it the answer is 401.
+// websocket handshake and the uploaded files under /files must carry the teacher's auth token
+// in the Authorization header; without it the answer is 401.
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json.Nodes;
 using ClassServer;
 
-var builder = WebApplication.CreateBuilder(args);
-var app = builder.Build();
-var state = State.Load(Path.Combine(AppContext.BaseDirectory, "data.json"));
-var hub = new Hub(state);
+WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
+WebApplication app = builder.Build();
+State state = State.Load(Path.Combine(AppContext.BaseDirectory, "data.json"));
+Hub hub = new Hub(state);
 state.Hub = hub;
 
 app.UseWebSockets();

@@ -34,7 +34,7 @@ namespace ClassServer
         /// <summary>The lesson whose presentation holds the problem (0 when none does).</summary>
         public int LessonOfProblem(int problemId)
         {
-            var p = Array("presentations").FirstOrDefault(pr => pr["slides"].AsArray().Any(s => (int?)s["problem_id"] == problemId));
+            JsonNode p = Array("presentations").FirstOrDefault(pr => pr["slides"].AsArray().Any(s => (int?)s["problem_id"] == problemId));
             return p == null ? 0 : (int)p["lesson_id"];
         }
     }
