@@ -15,12 +15,12 @@ namespace Example
         [STAThread]
         public static void Main()
         {
-            var app = new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
-            var host = new Host();
+            Application app = new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+            Host host = new Host();
             ThisAddIn.Startup(host);
             host.SlideShowEnd += pres => app.Shutdown();
 
-            var show = new Presentation { Name = "第三章 函数" };
+            Presentation show = new Presentation { Name = "第三章 函数" };
             show.AddSlide(4001, Title("第三章 函数"));
             show.AddSlide(4002, Title("单选题"), Submit());
             show.AddSlide(4003, Title("多选题"), Submit());

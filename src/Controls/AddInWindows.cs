@@ -20,7 +20,7 @@ namespace RainClassroom
         /// <summary>屏幕像素换算为 WPF 单位的比例（主屏 DPI）。</summary>
         internal static Matrix FromDevice()
         {
-            var source = NTWin != null ? PresentationSource.FromVisual(NTWin) : null;
+            PresentationSource source = NTWin != null ? PresentationSource.FromVisual(NTWin) : null;
             return source != null ? source.CompositionTarget.TransformFromDevice : Matrix.Identity;
         }
     }
@@ -37,16 +37,24 @@ namespace RainClassroom
             ShowInTaskbar = false;
             Topmost = true;
             Background = new SolidColorBrush(Color.FromArgb(0xE6, 0x33, 0x33, 0x33));
-            var panel = new StackPanel { Margin = new Thickness(24, 16, 24, 16), MaxWidth = 480 };
+            StackPanel panel = new StackPanel { Margin = new Thickness(24, 16, 24, 16), MaxWidth = 480 };
             if (!string.IsNullOrEmpty(caption))
+            {
                 panel.Children.Add(new TextBlock { Text = caption, FontWeight = FontWeights.Bold, FontSize = 16, Foreground = Brushes.White, Margin = new Thickness(0, 0, 0, 8) });
+            }
             panel.Children.Add(new TextBlock { Text = msg, FontSize = 16, Foreground = Brushes.White, TextWrapping = TextWrapping.Wrap });
             Content = panel;
             MouseLeftButtonUp += (s, e) => Close();
-            KeyDown += (s, e) => { if (e.Key == Key.Escape || e.Key == Key.Return) Close(); };
+            KeyDown += (s, e) =>
+            {
+                if (e.Key == Key.Escape || e.Key == Key.Return)
+                {
+                    Close();
+                }
+            };
             if (timeoutMs >= 0)
             {
-                var timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(timeoutMs) };
+                DispatcherTimer timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(timeoutMs) };
                 timer.Tick += (s, e) => { timer.Stop(); Close(); };
                 Loaded += (s, e) => timer.Start();
                 Closed += (s, e) => timer.Stop();
@@ -67,17 +75,29 @@ namespace RainClassroom
             Background = Brushes.White;
             Height = SystemParameters.PrimaryScreenHeight * Math.Max(10, Math.Min(100, percent)) / 100;
             Width = Math.Min(Height * 0.85, SystemParameters.PrimaryScreenWidth);
-            var grid = new Grid();
+            Grid grid = new Grid();
             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
             grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             grid.Children.Add(new Image { Source = qrImage, Stretch = Stretch.Uniform, Margin = new Thickness(Height * 0.04) });
-            var code = new TextBlock { Text = inviteCode, FontSize = Height * 0.07, FontWeight = FontWeights.Bold, HorizontalAlignment = HorizontalAlignment.Center, Margin = new Thickness(0, 0, 0, Height * 0.03) };
+            TextBlock code = new TextBlock { Text = inviteCode, FontSize = Height * 0.07, FontWeight = FontWeights.Bold, HorizontalAlignment = HorizontalAlignment.Center, Margin = new Thickness(0, 0, 0, Height * 0.03) };
             Grid.SetRow(code, 1);
             grid.Children.Add(code);
             Content = grid;
             MouseLeftButtonUp += (s, e) => Close();
-            KeyDown += (s, e) => { if (e.Key == Key.Escape || e.Key == Key.Return) Close(); };
-            Deactivated += (s, e) => { if (IsVisible) Close(); };
+            KeyDown += (s, e) =>
+            {
+                if (e.Key == Key.Escape || e.Key == Key.Return)
+                {
+                    Close();
+                }
+            };
+            Deactivated += (s, e) =>
+            {
+                if (IsVisible)
+                {
+                    Close();
+                }
+            };
         }
     }
 

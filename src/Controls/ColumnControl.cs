@@ -49,13 +49,13 @@ namespace RainClassroom
             closeBtn.Click += (s, e) => RaiseEvent(new ColumnControlRoutedEventArgs(CloseWindowEvent, this));
             btnPanel.Children.Add(scaleBtn);
             btnPanel.Children.Add(closeBtn);
-            var rows = new DockPanel();
+            DockPanel rows = new DockPanel();
             DockPanel.SetDock(tip, Dock.Top);
             DockPanel.SetDock(descript, Dock.Bottom);
             rows.Children.Add(tip);
             rows.Children.Add(descript);
             rows.Children.Add(chart);
-            var root = new Grid();
+            Grid root = new Grid();
             root.Children.Add(rows);
             root.Children.Add(btnPanel);
             Content = root;
@@ -145,16 +145,18 @@ namespace RainClassroom
             chart.RowDefinitions.Clear();
             chart.ColumnDefinitions.Clear();
             if (collection == null || collection.Count == 0)
+            {
                 return;
+            }
             int max = Math.Max(1, collection.Max(kv => kv.Value));
             for (int i = 0; i < collection.Count; i++)
             {
-                var kv = collection[i];
+                KeyValuePair<string, int> kv = collection[i];
                 bool right = descript.Visibility == Visibility.Visible && compare.Contains(kv.Key);
-                var bar = new Border { Background = right ? RightBrush : BarBrush, CornerRadius = new CornerRadius(2) };
-                var count = new TextBlock { Text = kv.Value.ToString(), FontSize = 18, Margin = new Thickness(6) };
-                var label = new TextBlock { Text = kv.Key, FontSize = 18, TextTrimming = TextTrimming.CharacterEllipsis, Foreground = right ? RightBrush : Brushes.Black, Margin = new Thickness(6) };
-                var cell = new StackPanel();
+                Border bar = new Border { Background = right ? RightBrush : BarBrush, CornerRadius = new CornerRadius(2) };
+                TextBlock count = new TextBlock { Text = kv.Value.ToString(), FontSize = 18, Margin = new Thickness(6) };
+                TextBlock label = new TextBlock { Text = kv.Key, FontSize = 18, TextTrimming = TextTrimming.CharacterEllipsis, Foreground = right ? RightBrush : Brushes.Black, Margin = new Thickness(6) };
+                StackPanel cell = new StackPanel();
                 if (isVerticle)
                 {
                     // 各项竖排：答案在左，横向柱子，人数在柱后

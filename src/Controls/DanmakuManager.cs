@@ -42,11 +42,15 @@ namespace Rain.Data
         public void Shoot(string text)
         {
             if (string.IsNullOrEmpty(text))
+            {
                 return;
+            }
             double width = curtain.ActualWidth;
             if (width <= 0)
+            {
                 return;
-            var tb = new TextBlock
+            }
+            TextBlock tb = new TextBlock
             {
                 Text = text,
                 FontSize = 32,
@@ -63,11 +67,11 @@ namespace Rain.Data
             int lane = TakeLane(h, (w + LaneGap) / speed);
             Canvas.SetLeft(tb, 0);
             Canvas.SetTop(tb, lane * h);
-            var move = new TranslateTransform(width, 0);
+            TranslateTransform move = new TranslateTransform(width, 0);
             tb.RenderTransform = move;
             curtain.Children.Add(tb);
 
-            var anim = new DoubleAnimation(width, -w, TimeSpan.FromSeconds((width + w) / speed));
+            DoubleAnimation anim = new DoubleAnimation(width, -w, TimeSpan.FromSeconds((width + w) / speed));
             anim.Completed += (s, e) => curtain.Children.Remove(tb);
             move.BeginAnimation(TranslateTransform.XProperty, anim);
 
@@ -75,7 +79,9 @@ namespace Rain.Data
             {
                 int hwnd = getHwnd();
                 if (hwnd > 0)
+                {
                     SetWindowPos((IntPtr)hwnd, new IntPtr(-1), 0, 0, 0, 0, SWP_NOMOVE | SWP_NOSIZE | SWP_NOACTIVATE);
+                }
             }
         }
 
@@ -84,7 +90,9 @@ namespace Rain.Data
         {
             int count = Math.Max(1, (int)(curtain.ActualHeight / laneHeight) - 1);
             if (laneFreeAt.Length != count)
+            {
                 Array.Resize(ref laneFreeAt, count);
+            }
             DateTime now = DateTime.Now;
             int lane = 0;
             for (int i = 0; i < count; i++)
@@ -95,7 +103,9 @@ namespace Rain.Data
                     break;
                 }
                 if (laneFreeAt[i] < laneFreeAt[lane])
+                {
                     lane = i;
+                }
             }
             laneFreeAt[lane] = (laneFreeAt[lane] > now ? laneFreeAt[lane] : now).AddSeconds(busySeconds);
             return lane;

@@ -15,14 +15,14 @@ namespace Rain.Data
         public ImageTextBlock()
         {
             image.Clip = new EllipseGeometry(new Point(32, 32), 32, 32);
-            var texts = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
+            StackPanel texts = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
             texts.Children.Add(name);
             texts.Children.Add(number);
-            var row = new DockPanel();
+            DockPanel row = new DockPanel();
             DockPanel.SetDock(image, Dock.Left);
             row.Children.Add(image);
             row.Children.Add(texts);
-            var grid = new Grid();
+            Grid grid = new Grid();
             grid.Children.Add(row);
             grid.Children.Add(line);
             Content = grid;

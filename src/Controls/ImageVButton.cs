@@ -16,7 +16,7 @@ namespace RainClassroom
             BorderThickness = new Thickness(0);
             Cursor = System.Windows.Input.Cursors.Hand;
             Focusable = false;
-            var panel = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
+            StackPanel panel = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
             panel.Children.Add(image);
             panel.Children.Add(text);
             Content = panel;

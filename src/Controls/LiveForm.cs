@@ -24,7 +24,7 @@ namespace RainClassroom
 
         private static object Body()
         {
-            var user = ThisAddIn.ActiveUser;
+            RainUser user = ThisAddIn.ActiveUser;
             return new
             {
                 user_id = user.UserID,
@@ -53,14 +53,16 @@ namespace RainClassroom
         public void Start()
         {
             queue = new BlockingCollection<byte[]>();
-            var q = queue;
+            BlockingCollection<byte[]> q = queue;
             string path = string.Format("/api/lesson/live/audio?lesson_id={0}&rate={1}&bits={2}&channels={3}", ThisAddIn.ActiveLesson.ID, SampleRate, Bits, Channels);
             sender = new Thread(() =>
             {
                 foreach (byte[] chunk in q.GetConsumingEnumerable())
                 {
                     if (!Utils.Call("POST", path, "application/octet-stream", chunk, 10 * 1000).OK)
+                    {
                         ThisAddIn.log("live audio upload failed");
+                    }
                 }
             }) { IsBackground = true };
             sender.Start();
@@ -68,9 +70,11 @@ namespace RainClassroom
 
         public void Enqueue(byte[] chunk)
         {
-            var q = queue;
+            BlockingCollection<byte[]> q = queue;
             if (q != null && !q.IsAddingCompleted)
+            {
                 q.Add(chunk);
+            }
         }
 
         /// <summary>发完已排队的音频（最多等 10 秒），再通知服务器结束直播。</summary>
@@ -105,14 +109,18 @@ namespace RainClassroom
             MinimizeBox = false;
             MaximizeBox = false;
             ClientSize = new System.Drawing.Size(300, 110);
-            var startBtn = new Button { Text = "开始", Location = new Point(60, 70), Width = 80 };
-            var cancelBtn = new Button { Text = "取消", Location = new Point(160, 70), Width = 80, DialogResult = DialogResult.Cancel };
+            Button startBtn = new Button { Text = "开始", Location = new Point(60, 70), Width = 80 };
+            Button cancelBtn = new Button { Text = "取消", Location = new Point(160, 70), Width = 80, DialogResult = DialogResult.Cancel };
             startBtn.Click += (s, e) =>
             {
                 if (StartCapture())
+                {
                     DialogResult = DialogResult.Yes;
+                }
                 else
+                {
                     tip.Text = "无法打开麦克风";
+                }
             };
             Controls.Add(tip);
             Controls.Add(startBtn);
@@ -170,7 +178,9 @@ namespace RainClassroom
             lock (chunk)
             {
                 if (chunk.Length > 0)
+                {
                     session.Enqueue(chunk.ToArray());
+                }
                 chunk.SetLength(0);
             }
         }
@@ -181,7 +191,9 @@ namespace RainClassroom
             {
                 StopCapture();
                 if (savedVolume.HasValue)
+                {
                     SetCurrentVolume();
+                }
                 return session.Stop();
             }
             catch (Exception ex)
@@ -201,9 +213,9 @@ namespace RainClassroom
         {
             try
             {
-                using (var en = new MMDeviceEnumerator())
+                using (MMDeviceEnumerator en = new MMDeviceEnumerator())
                 {
-                    var volume = Microphone(en).AudioEndpointVolume;
+                    AudioEndpointVolume volume = Microphone(en).AudioEndpointVolume;
                     savedVolume = volume.MasterVolumeLevelScalar;
                     volume.Mute = true;
                 }
@@ -221,12 +233,14 @@ namespace RainClassroom
         {
             try
             {
-                using (var en = new MMDeviceEnumerator())
+                using (MMDeviceEnumerator en = new MMDeviceEnumerator())
                 {
-                    var volume = Microphone(en).AudioEndpointVolume;
+                    AudioEndpointVolume volume = Microphone(en).AudioEndpointVolume;
                     volume.Mute = false;
                     if (savedVolume.HasValue)
+                    {
                         volume.MasterVolumeLevelScalar = savedVolume.Value;
+                    }
                     savedVolume = null;
                 }
                 return true;

@@ -6,12 +6,16 @@ namespace System.Windows.Forms
         public static DialogResult Show_InvokeRequired(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             Func<DialogResult> show = () => MessageBox.Show(text, caption, buttons, icon, defaultButton);
-            var win = RainClassroom.UIWindows.NTWin;
+            RainClassroom.NTWin win = RainClassroom.UIWindows.NTWin;
             if (win != null && !win.CheckAccess())
+            {
                 return (DialogResult)win.Dispatcher.Invoke(show);
+            }
             Form owner = Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null;
             if (owner != null && owner.InvokeRequired)
+            {
                 return (DialogResult)owner.Invoke(show);
+            }
             return show();
         }
     }

@@ -88,7 +88,7 @@ namespace RainClassroom
             SourceInitialized += (s, e) =>
             {
                 // 以放映窗口为所有者，始终在它之上
-                var helper = new WindowInteropHelper(this);
+                WindowInteropHelper helper = new WindowInteropHelper(this);
                 helper.Owner = (IntPtr)SlideShowWndHandle;
                 Hwnd = helper.Handle.ToInt32();
                 FitSlideShowWnd();
@@ -97,7 +97,9 @@ namespace RainClassroom
             {
                 timerRolling.Dispose();
                 if (UIWindows.NTWin == this)
+                {
                     UIWindows.NTWin = null;
+                }
             };
             UIWindows.NTWin = this;
         }
@@ -107,8 +109,10 @@ namespace RainClassroom
         {
             RECT r;
             if (SlideShowWndHandle <= 0 || !GetWindowRect((IntPtr)SlideShowWndHandle, out r))
+            {
                 return;
-            var source = PresentationSource.FromVisual(this);
+            }
+            PresentationSource source = PresentationSource.FromVisual(this);
             Matrix m = source != null ? source.CompositionTarget.TransformFromDevice : Matrix.Identity;
             Point tl = m.Transform(new Point(r.Left, r.Top));
             Point br = m.Transform(new Point(r.Right, r.Bottom));

@@ -24,7 +24,7 @@ namespace RainClassroom
 
         public PieChart()
         {
-            var panel = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Center };
+            StackPanel panel = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Center };
             panel.Children.Add(pie);
             panel.Children.Add(legend);
             Content = panel;
@@ -45,19 +45,21 @@ namespace RainClassroom
             pie.Children.Clear();
             legend.Children.Clear();
             if (data == null)
+            {
                 return;
+            }
             int total = data.Sum(kv => kv.Value);
             double start = 0;
             for (int i = 0; i < data.Count; i++)
             {
-                var brush = new SolidColorBrush(Colors[i % Colors.Length]);
+                SolidColorBrush brush = new SolidColorBrush(Colors[i % Colors.Length]);
                 double share = total > 0 ? (double)data[i].Value / total : 0;
                 if (share > 0)
                 {
                     pie.Children.Add(Slice(start, share, brush));
                     start += share;
                 }
-                var row = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 4, 0, 4) };
+                StackPanel row = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 4, 0, 4) };
                 row.Children.Add(new Rectangle { Width = 14, Height = 14, Fill = brush, Margin = new Thickness(0, 0, 8, 0) });
                 row.Children.Add(new TextBlock { Text = string.Format("{0}  {1} ({2:P0})", data[i].Key, data[i].Value, share), FontSize = 16 });
                 legend.Children.Add(row);
@@ -68,13 +70,15 @@ namespace RainClassroom
         private static Shape Slice(double start, double share, Brush brush)
         {
             if (share >= 1)
+            {
                 return new Ellipse { Width = Radius * 2, Height = Radius * 2, Fill = brush };
+            }
             Point center = new Point(Radius, Radius);
             Func<double, Point> at = f => new Point(Radius + Radius * Math.Sin(f * 2 * Math.PI), Radius - Radius * Math.Cos(f * 2 * Math.PI));
-            var figure = new PathFigure { StartPoint = center, IsClosed = true };
+            PathFigure figure = new PathFigure { StartPoint = center, IsClosed = true };
             figure.Segments.Add(new LineSegment(at(start), true));
             figure.Segments.Add(new ArcSegment(at(start + share), new Size(Radius, Radius), 0, share > 0.5, SweepDirection.Clockwise, true));
-            var geometry = new PathGeometry();
+            PathGeometry geometry = new PathGeometry();
             geometry.Figures.Add(figure);
             return new Path { Data = geometry, Fill = brush, Stroke = Brushes.White, StrokeThickness = 1 };
         }

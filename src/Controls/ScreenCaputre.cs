@@ -34,20 +34,24 @@ namespace RainClassroom
         /// </summary>
         public void StartCaputre(int maskPercent, System.Windows.Size? lastSize)
         {
-            var bounds = System.Windows.Forms.SystemInformation.VirtualScreen;
-            var screen = new Bitmap(bounds.Width, bounds.Height);
+            System.Drawing.Rectangle bounds = System.Windows.Forms.SystemInformation.VirtualScreen;
+            Bitmap screen = new Bitmap(bounds.Width, bounds.Height);
             using (Graphics g = Graphics.FromImage(screen))
             {
                 g.CopyFromScreen(bounds.Left, bounds.Top, 0, 0, bounds.Size);
             }
-            var win = new CaptureWin(screen, bounds, maskPercent, lastSize);
+            CaptureWin win = new CaptureWin(screen, bounds, maskPercent, lastSize);
             win.Closed += (s, e) =>
             {
                 screen.Dispose();
                 if (win.Result != null)
+                {
                     ScreenCaputred?.Invoke(this, new ScreenCaputredEventArgs(win.Result));
+                }
                 else
+                {
                     ScreenCaputreCancelled?.Invoke(this, EventArgs.Empty);
+                }
             };
             win.Show();
             win.Activate();
@@ -92,13 +96,13 @@ namespace RainClassroom
                 {
                     DeleteObject(hbmp);
                 }
-                var mask = new Path
+                Path mask = new Path
                 {
                     Fill = new SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)(255 * Math.Max(0, Math.Min(100, maskPercent)) / 100), 0, 0, 0)),
                     Data = new CombinedGeometry(GeometryCombineMode.Exclude, full, hole),
                     IsHitTestVisible = false
                 };
-                var grid = new Grid();
+                Grid grid = new Grid();
                 grid.Children.Add(new System.Windows.Controls.Image { Source = image, Stretch = Stretch.Fill });
                 grid.Children.Add(mask);
                 grid.Children.Add(frame);
@@ -126,11 +130,13 @@ namespace RainClassroom
                 MouseMove += (s, e) =>
                 {
                     if (!IsMouseCaptured)
+                    {
                         return;
-                    var p = e.GetPosition(this);
+                    }
+                    System.Windows.Point p = e.GetPosition(this);
                     if (moving)
                     {
-                        var r = sel;
+                        Rect r = sel;
                         r.X = Math.Max(0, Math.Min(ActualWidth - r.Width, r.X + p.X - start.X));
                         r.Y = Math.Max(0, Math.Min(ActualHeight - r.Height, r.Y + p.Y - start.Y));
                         start = p;
@@ -150,9 +156,13 @@ namespace RainClassroom
                 KeyDown += (s, e) =>
                 {
                     if (e.Key == Key.Escape)
+                    {
                         Close();
+                    }
                     else if (e.Key == Key.Return)
+                    {
                         Finish();
+                    }
                 };
             }
 
@@ -187,12 +197,16 @@ namespace RainClassroom
             private void Finish()
             {
                 if (sel.IsEmpty)
+                {
                     return;
-                var px = System.Drawing.Rectangle.Intersect(
+                }
+                System.Drawing.Rectangle px = System.Drawing.Rectangle.Intersect(
                     new System.Drawing.Rectangle((int)(sel.X * Scale), (int)(sel.Y * Scale), (int)(sel.Width * Scale), (int)(sel.Height * Scale)),
                     new System.Drawing.Rectangle(0, 0, screen.Width, screen.Height));
                 if (px.Width < 4 || px.Height < 4)
+                {
                     return;
+                }
                 Result = screen.Clone(px, screen.PixelFormat);
                 Close();
             }

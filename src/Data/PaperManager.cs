@@ -44,9 +44,12 @@ namespace RainClassroom
         public bool SendQuiz(ref PaperQuizInfo info)
         {
             CallRet ret = Utils.PostJSON("/api/paper/send", new { lesson_id = Globals.ThisAddIn.ActiveLesson.ID, paper_id = info.Paper_id });
-            if (!ret.OK) return false;
+            if (!ret.OK)
+            {
+                return false;
+            }
             PaperQuizInfo quiz = JsonConvert.DeserializeObject<DirRet>(ret.Response).Item;
-            var list = PathList.Contains(info) ? PathList : PaperQuizList;
+            ObservableCollection<PaperQuizInfo> list = PathList.Contains(info) ? PathList : PaperQuizList;
             int at = list.IndexOf(list.FirstOrDefault(p => !p.IsFolder));
             list.Insert(at < 0 ? list.Count : at, quiz);
             info = quiz;

@@ -32,7 +32,10 @@ namespace RainClassroom
         public void GetPostList(int postid = -1)
         {
             CallRet ret = Utils.PostJSON("/api/lesson/post_list", new { lesson_id = lessonId, post_id = postid });
-            if (!ret.OK) return;
+            if (!ret.OK)
+            {
+                return;
+            }
             ListRet list = JsonConvert.DeserializeObject<ListRet>(ret.Response);
             ShowProfile = list.ShowProfile;
             PostList = list.Posts;
@@ -41,7 +44,10 @@ namespace RainClassroom
         public void PostSend(int postid, bool issend)
         {
             int i = GetSelectedIndex(postid);
-            if (i >= 0) PostList[i].IsSend = issend;
+            if (i >= 0)
+            {
+                PostList[i].IsSend = issend;
+            }
         }
 
         /// <summary>The index of the post in PostList, -1 when it is not there.</summary>

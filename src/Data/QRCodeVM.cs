@@ -19,7 +19,10 @@ namespace RainClassroom
         {
             get
             {
-                if (string.IsNullOrEmpty(JoinUrl)) return null;
+                if (string.IsNullOrEmpty(JoinUrl))
+                {
+                    return null;
+                }
                 byte[] png = PngByteQRCodeHelper.GetQRCode(JoinUrl, QRCodeGenerator.ECCLevel.M, 10);
                 return Rain.Data.ImageUtils.StreamToImageSource(new MemoryStream(png));
             }

@@ -48,8 +48,11 @@ namespace Rain.Data
 
         private static void Send(object message)
         {
-            var messager = RainClassroom.Globals.ThisAddIn.RainMessager;
-            if (messager != null) messager.Send(message);
+            RainMessager messager = RainClassroom.Globals.ThisAddIn.RainMessager;
+            if (messager != null)
+            {
+                messager.Send(message);
+            }
         }
     }
 }
@@ -88,7 +91,7 @@ namespace RainClassroom
         /// <summary>Loads the lesson's students; empty when the server can't be reached.</summary>
         public static ParticipationList Load(int lessonId)
         {
-            var list = new ParticipationList();
+            ParticipationList list = new ParticipationList();
             CallRet ret = Utils.PostJSON("/api/lesson/students", new { lesson_id = lessonId });
             if (ret.OK)
             {
@@ -102,7 +105,10 @@ namespace RainClassroom
         /// <summary>A random card, never the one drawn just before (unless there is only one).</summary>
         public StudentInfo GetNextCard()
         {
-            if (Count == 0) return null;
+            if (Count == 0)
+            {
+                return null;
+            }
             StudentInfo next;
             do
             {
@@ -116,7 +122,10 @@ namespace RainClassroom
         public void RollCall(int uid)
         {
             StudentInfo s = GetCardByUID(uid);
-            if (s == null) return;
+            if (s == null)
+            {
+                return;
+            }
             called.Remove(s);
             called.Insert(0, s);
         }

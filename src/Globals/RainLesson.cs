@@ -36,9 +36,12 @@ namespace RainClassroom
         public static RainLesson Load(int id)
         {
             CallRet ret = Utils.PostJSON("/api/lesson/info", new { lesson_id = id });
-            if (!ret.OK) return null;
+            if (!ret.OK)
+            {
+                return null;
+            }
             InfoRet info = JsonConvert.DeserializeObject<InfoRet>(ret.Response);
-            var lesson = new RainLesson(id) { DanmuOn = info.DanmuOn };
+            RainLesson lesson = new RainLesson(id) { DanmuOn = info.DanmuOn };
             lesson.QRCVM.InviteCode = info.InviteCode;
             lesson.QRCVM.JoinUrl = info.JoinUrl;
             return lesson;

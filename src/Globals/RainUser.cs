@@ -24,10 +24,13 @@ namespace RainClassroom
         /// </summary>
         public static bool Load(int userId, string auth)
         {
-            var user = new RainUser { UserID = userId, Auth = auth };
+            RainUser user = new RainUser { UserID = userId, Auth = auth };
             Globals.ThisAddIn.ActiveUser = user;
             CallRet ret = Utils.PostJSON("/api/user/info", new { user_id = userId, auth = auth });
-            if (!ret.OK) return false;
+            if (!ret.OK)
+            {
+                return false;
+            }
             user.PPT_Config_Data = JsonConvert.DeserializeObject<InfoRet>(ret.Response).Settings;
             return true;
         }

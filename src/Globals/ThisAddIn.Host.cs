@@ -54,7 +54,7 @@ namespace RainClassroom.Globals
             HostState.Dispatcher = Dispatcher.CurrentDispatcher;
             HostState.Show = wn;
             wn.PreviewKeyDown += SlideShowWnd_PreviewKeyDown;
-            var settings = ConfigurationManager.AppSettings;
+            System.Collections.Specialized.NameValueCollection settings = ConfigurationManager.AppSettings;
             RainUser.Load(int.Parse(settings["UserID"]), settings["Auth"]);
             // The teacher's language (appSettings Language, zh-CN or en-US); Chinese when absent.
             LanguageHelperObj.SetLanguage(settings["Language"] ?? "zh-CN");
@@ -72,8 +72,8 @@ namespace RainClassroom.Globals
                 Application.ResourceAssembly = typeof(ThisAddIn).Assembly;
             }
 
-            var curtain = new Rain.DanmakuCurtain();
-            var ntWin = new NTWin(curtain, wn.HWND);
+            Rain.DanmakuCurtain curtain = new Rain.DanmakuCurtain();
+            NTWin ntWin = new NTWin(curtain, wn.HWND);
             curtain.SetParent(ntWin);
             curtain.SetLange();
             // The menu entry and the magic box button start as "turn comments on".
@@ -84,7 +84,7 @@ namespace RainClassroom.Globals
 
             // The slide fills the window's width or height and is centred in the other.
             double sw = wn.Presentation.SlideWidth, sh = wn.Presentation.SlideHeight;
-            var cvm = curtain.CVM;
+            Rain.Data.ContainerVM cvm = curtain.CVM;
             cvm.WidthScale = ntWin.Width;
             cvm.HeightScale = ntWin.Height;
             cvm.PPTWidth = Math.Min(ntWin.Width, ntWin.Height * sw / sh);
@@ -101,10 +101,10 @@ namespace RainClassroom.Globals
         /// </summary>
         private static void Application_SlideShowNextSlide(SlideShowWindow wn)
         {
-            var curtain = HostState.Curtain;
-            var hostSlide = wn.Presentation.Slides[wn.CurrentSlideIndex - 1];
+            Rain.DanmakuCurtain curtain = HostState.Curtain;
+            Slide hostSlide = wn.Presentation.Slides[wn.CurrentSlideIndex - 1];
             double sw = wn.Presentation.SlideWidth, sh = wn.Presentation.SlideHeight;
-            var slide = ActivePres == null ? null : ActivePres.Slides.Find(s => s.SlideID == hostSlide.SlideID);
+            Lesson.Slide slide = ActivePres == null ? null : ActivePres.Slides.Find(s => s.SlideID == hostSlide.SlideID);
 
             curtain.MOOCPlayBtns_HideAll();
             if (slide != null && slide.Problem != null)
@@ -116,7 +116,7 @@ namespace RainClassroom.Globals
                 curtain.HideProblemCanvas();
             }
             int n = 0;
-            foreach (var shape in hostSlide.Shapes)
+            foreach (Shape shape in hostSlide.Shapes)
             {
                 if (shape.URL != null && shape.URL.StartsWith(VideoUrlPrefix))
                 {
@@ -129,7 +129,7 @@ namespace RainClassroom.Globals
         {
             RainMessager.MessageReceived -= RainMessager_MessageReceived;
             RainMessager.Close();
-            var curtain = HostState.Curtain;
+            Rain.DanmakuCurtain curtain = HostState.Curtain;
             HostState.Curtain = null;
             HostState.Show = null;
             curtain.ClosePotServer();
@@ -145,9 +145,12 @@ namespace RainClassroom.Globals
         /// </summary>
         private static void SlideShowWnd_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            var curtain = HostState.Curtain;
-            if (curtain == null) return;
-            var key = (System.Windows.Forms.Keys)System.Windows.Input.KeyInterop.VirtualKeyFromKey(e.Key);
+            Rain.DanmakuCurtain curtain = HostState.Curtain;
+            if (curtain == null)
+            {
+                return;
+            }
+            System.Windows.Forms.Keys key = (System.Windows.Forms.Keys)System.Windows.Input.KeyInterop.VirtualKeyFromKey(e.Key);
             bool handled = e.Handled;
             curtain.DoKeyDown(key, ref handled);
             if (!handled && key == System.Windows.Forms.Keys.Return && curtain.CanMenuActive)
@@ -168,7 +171,7 @@ namespace RainClassroom.Globals
         {
             HostState.Dispatcher.BeginInvoke(new Action(() =>
             {
-                var curtain = HostState.Curtain;
+                Rain.DanmakuCurtain curtain = HostState.Curtain;
                 if (curtain != null)
                 {
                     CurtainMessages.Dispatch(msg, curtain);

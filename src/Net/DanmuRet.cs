@@ -24,7 +24,7 @@ namespace Rain
         public List<DanmuInfo> GetDanmuList(int fromId, int num)
         {
             Rest_num = 0;
-            var user = RainClassroom.Globals.ThisAddIn.ActiveUser;
+            RainUser user = RainClassroom.Globals.ThisAddIn.ActiveUser;
             CallRet ret = Utils.PostJSON("/api/lesson/danmu_list", new
             {
                 user_id = user.UserID,
@@ -33,7 +33,10 @@ namespace Rain
                 from_id = fromId,
                 num = num
             });
-            if (!ret.OK) return new List<DanmuInfo>();
+            if (!ret.OK)
+            {
+                return new List<DanmuInfo>();
+            }
             Page page = JsonConvert.DeserializeObject<Page>(ret.Response);
             Rest_num = page.Rest_num;
             return page.Danmus;

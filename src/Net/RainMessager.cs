@@ -32,7 +32,10 @@ namespace RainClassroom
             string url = (Utils.ServerUrl.StartsWith("https") ? "wss" : "ws") + Utils.ServerUrl.Substring(Utils.ServerUrl.IndexOf(':')) + "/ws?lesson_id=" + lessonId;
             try
             {
-                if (!ws.ConnectAsync(new Uri(url), CancellationToken.None).Wait(10 * 1000)) return false;
+                if (!ws.ConnectAsync(new Uri(url), CancellationToken.None).Wait(10 * 1000))
+                {
+                    return false;
+                }
             }
             catch (AggregateException)
             {
@@ -45,10 +48,13 @@ namespace RainClassroom
         /// <summary>Sends the object as JSON; dropped while not connected.</summary>
         public void Send(object message)
         {
-            var bytes = new ArraySegment<byte>(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(message)));
+            ArraySegment<byte> bytes = new ArraySegment<byte>(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(message)));
             lock (sendLock)
             {
-                if (ws == null || ws.State != WebSocketState.Open) return;
+                if (ws == null || ws.State != WebSocketState.Open)
+                {
+                    return;
+                }
                 try
                 {
                     ws.SendAsync(bytes, WebSocketMessageType.Text, true, CancellationToken.None).Wait();
@@ -61,7 +67,10 @@ namespace RainClassroom
         {
             lock (sendLock)
             {
-                if (ws == null) return;
+                if (ws == null)
+                {
+                    return;
+                }
                 try
                 {
                     ws.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).Wait(3000);
@@ -73,18 +82,21 @@ namespace RainClassroom
 
         private void Receive(object socket)
         {
-            var s = (ClientWebSocket)socket;
-            var buffer = new byte[64 * 1024];
+            ClientWebSocket s = (ClientWebSocket)socket;
+            byte[] buffer = new byte[64 * 1024];
             try
             {
                 while (s.State == WebSocketState.Open)
                 {
-                    var ms = new MemoryStream();
+                    MemoryStream ms = new MemoryStream();
                     WebSocketReceiveResult r;
                     do
                     {
                         r = s.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None).Result;
-                        if (r.MessageType == WebSocketMessageType.Close) return;
+                        if (r.MessageType == WebSocketMessageType.Close)
+                        {
+                            return;
+                        }
                         ms.Write(buffer, 0, r.Count);
                     } while (!r.EndOfMessage);
                     JObject msg;
@@ -96,8 +108,11 @@ namespace RainClassroom
                     {
                         continue;
                     }
-                    var handler = MessageReceived;
-                    if (handler != null) handler(msg);
+                    Action<JObject> handler = MessageReceived;
+                    if (handler != null)
+                    {
+                        handler(msg);
+                    }
                 }
             }
             catch (AggregateException)
@@ -122,7 +137,7 @@ namespace RainClassroom
         /// <summary>Tells the lesson that the panel named by mask (call, post, subjective, danmu, all, ...) closed.</summary>
         public static void WSSend_ClosedMask(int lessonId, int msgId, string mask)
         {
-            var messager = Globals.ThisAddIn.RainMessager;
+            RainMessager messager = Globals.ThisAddIn.RainMessager;
             if (messager != null)
             {
                 messager.Send(new { op = "closemask", lessonid = lessonId, msgid = msgId, mask = mask });

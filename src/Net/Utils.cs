@@ -81,7 +81,7 @@ namespace RainClassroom
                 req.Method = method;
                 req.Timeout = timeoutMs > 0 ? timeoutMs : DefaultTimeout;
                 req.ReadWriteTimeout = req.Timeout;
-                var user = Globals.ThisAddIn.ActiveUser;
+                RainUser user = Globals.ThisAddIn.ActiveUser;
                 if (user != null && user.Auth != null)
                 {
                     req.Headers["Authorization"] = user.Auth;

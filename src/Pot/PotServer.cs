@@ -44,9 +44,13 @@ namespace RainClassroom.Pot
             {
                 JObject o = JObject.Parse(line);
                 if (o["frames"] is JArray)
+                {
                     return o.ToObject<PotServer.TDP>();
+                }
                 if (o["data_points"] is JArray)
+                {
                     return o.ToObject<PotServer.DrawData>();
+                }
             }
             catch (Exception)
             {
@@ -117,14 +121,16 @@ namespace RainClassroom.Pot
         {
             try
             {
-                using (var reader = new StreamReader(client.GetStream(), Encoding.UTF8))
+                using (StreamReader reader = new StreamReader(client.GetStream(), Encoding.UTF8))
                 {
                     string line;
                     while (!disposed && (line = reader.ReadLine()) != null)
                     {
                         object msg = PotHelper.ReadMessage(line);
                         if (msg != null)
+                        {
                             Draw(msg, board);
+                        }
                     }
                 }
             }
@@ -142,12 +148,18 @@ namespace RainClassroom.Pot
             owner.Dispatcher.BeginInvoke(new Action(() =>
             {
                 if (disposed || forBoard != board)
+                {
                     return;
-                var tdp = msg as TDP;
+                }
+                TDP tdp = msg as TDP;
                 if (tdp != null)
+                {
                     owner.DrawStrokes(tdp);
+                }
                 else
+                {
                     owner.DrawStrokes((DrawData)msg);
+                }
             }));
         }
 
@@ -155,8 +167,10 @@ namespace RainClassroom.Pot
         {
             lock (clients)
             {
-                foreach (var c in clients)
+                foreach (TcpClient c in clients)
+                {
                     c.Close();
+                }
                 clients.Clear();
             }
         }
@@ -164,11 +178,15 @@ namespace RainClassroom.Pot
         public void Dispose()
         {
             if (disposed)
+            {
                 return;
+            }
             disposed = true;
             ServerWorking = false;
             if (listener != null)
+            {
                 listener.Stop();
+            }
             CloseClients();
         }
     }

@@ -35,10 +35,16 @@ namespace Rain.Problem
             ProblemID = problemId;
             MultiAnswer = type == "MultipleChoiceMA";
             RetOK = false;
-            if (RequestStatus == 401) return;
+            if (RequestStatus == 401)
+            {
+                return;
+            }
             CallRet ret = Utils.PostJSON("/api/lesson/problem_result", new { problem_id = problemId });
             RequestStatus = ret.OK ? -1 : ret.Status;
-            if (!ret.OK) return;
+            if (!ret.OK)
+            {
+                return;
+            }
             ResultRet r = JsonConvert.DeserializeObject<ResultRet>(ret.Response);
             Collection = r.Collection;
             CompareCol = r.CompareCol;
@@ -83,10 +89,16 @@ namespace Rain.Problem
         public void GetQuizResult()
         {
             Failed = true;
-            if (RequestStatus == 401) return;
+            if (RequestStatus == 401)
+            {
+                return;
+            }
             CallRet ret = Utils.PostJSON("/api/quiz/quiz_result", new { quiz_id = QuizID });
             RequestStatus = ret.OK ? -1 : ret.Status;
-            if (!ret.OK) return;
+            if (!ret.OK)
+            {
+                return;
+            }
             ResultRet r = JsonConvert.DeserializeObject<ResultRet>(ret.Response);
             HasScore = r.HasScore;
             NoTurnin = r.NoTurnin;

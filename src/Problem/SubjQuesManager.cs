@@ -32,11 +32,14 @@ namespace RainClassroom.Problem
         public void GetReplyList()
         {
             CallRet ret = Utils.PostJSON("/api/lesson/subjective_replies", new { lesson_id = lessonId, problem_id = problemId });
-            if (!ret.OK) return;
+            if (!ret.OK)
+            {
+                return;
+            }
             ListRet list = JsonConvert.DeserializeObject<ListRet>(ret.Response);
             ShowProfile = list.ShowProfile;
             ReplyList.Clear();
-            foreach (var r in list.Replies)
+            foreach (SubjQuesReplyInfo r in list.Replies)
             {
                 ReplyList.Add(r);
             }
@@ -47,17 +50,23 @@ namespace RainClassroom.Problem
         {
             GetReplyList();
             ReplyItem = null;
-            foreach (var r in ReplyList)
+            foreach (SubjQuesReplyInfo r in ReplyList)
             {
-                if (r.ID == spid) ReplyItem = r;
+                if (r.ID == spid)
+                {
+                    ReplyItem = r;
+                }
             }
         }
 
         public void SubjReplySend(int spid, bool issend)
         {
-            foreach (var r in ReplyList)
+            foreach (SubjQuesReplyInfo r in ReplyList)
             {
-                if (r.ID == spid) r.IsSend = issend;
+                if (r.ID == spid)
+                {
+                    r.IsSend = issend;
+                }
             }
         }
     }
