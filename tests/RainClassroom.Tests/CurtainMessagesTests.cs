@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Rain.Drawing;
@@ -42,7 +43,7 @@ namespace RainClassroom.Tests
         [InlineData("{op:'strokes',action:'erase',collection:[{x:1,y:2,w:3,h:3}],dev_width:1024,dev_height:768}", "DrawStrokes erase 1 1024 768")]
         public void Message_ReachesItsCurtainCall(string message, string call)
         {
-            var curtain = new Curtain();
+            Curtain curtain = new Curtain();
 
             CurtainMessages.Dispatch(JObject.Parse(message), curtain);
 
@@ -52,7 +53,7 @@ namespace RainClassroom.Tests
         [Fact]
         public void DanmuSwitch_SetsTheLessonsSwitch()
         {
-            var curtain = new Curtain();
+            Curtain curtain = new Curtain();
             Globals.ThisAddIn.ActiveLesson = new RainLesson(StubServer.LessonId);
 
             CurtainMessages.Dispatch(JObject.Parse("{op:'danmuswitch',on:true}"), curtain);
@@ -65,14 +66,14 @@ namespace RainClassroom.Tests
         public void PostSentFromTheSecondSocket_ReachesPostSend()
         {
             StubServer.SignIn();
-            var addIn = StubServer.Connect(out var inbox);
-            var phone = StubServer.Connect(out _);
+            RainMessager addIn = StubServer.Connect(out BlockingCollection<JObject> inbox);
+            RainMessager phone = StubServer.Connect(out _);
             // post 6003 is already sent in data.json, so the server's state stays as it was
             phone.Send(new { op = "sendpost", lessonid = StubServer.LessonId, postid = 6003 });
-            var msg = StubServer.Await(inbox, "sendpost");
+            JObject msg = StubServer.Await(inbox, "sendpost");
             addIn.Close();
             phone.Close();
-            var curtain = new Curtain();
+            Curtain curtain = new Curtain();
 
             CurtainMessages.Dispatch(msg, curtain);
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Rain;
@@ -13,7 +14,7 @@ namespace RainClassroom.Tests
         public void GetDanmuList_PagesThroughEveryComment()
         {
             StubServer.SignIn();
-            var dm = ThisAddIn.ActiveLesson.DM;
+            DanmuManager dm = ThisAddIn.ActiveLesson.DM;
             dm.AddDanmu(1, "stale");
 
             dm.GetDanmuList();
@@ -28,8 +29,8 @@ namespace RainClassroom.Tests
         public void NewDanmu_WhileCommentsOff_IsNeitherRelayedNorListed()
         {
             StubServer.SignIn();
-            var phone = StubServer.Connect(out _);
-            var addIn = StubServer.Connect(out var inbox);
+            RainMessager phone = StubServer.Connect(out _);
+            RainMessager addIn = StubServer.Connect(out BlockingCollection<JObject> inbox);
             phone.Send(new { op = "danmuswitch", lessonid = StubServer.LessonId, on = false });
             phone.Send(new { op = "newdanmu", lessonid = StubServer.LessonId, uid = 2001, text = "comments off" });
             phone.Send(new { op = "danmuswitch", lessonid = StubServer.LessonId, on = true });

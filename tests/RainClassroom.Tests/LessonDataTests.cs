@@ -1,6 +1,12 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Rain.Data;
+using Rain.Lesson;
 using RainClassroom.Globals;
 using RainClassroom.Problem;
 using Xunit;
@@ -14,7 +20,7 @@ namespace RainClassroom.Tests
         public void Posts_LoadNewestFirstAndReportUnread()
         {
             StubServer.SignIn();
-            var pm = ThisAddIn.ActiveLesson.PM;
+            PostManager pm = ThisAddIn.ActiveLesson.PM;
             Assert.Equal(2, pm.GetUnreadPostNum());
 
             pm.GetPostList(6001);
@@ -33,14 +39,14 @@ namespace RainClassroom.Tests
         public void Replies_LoadIntoTheBoundListAndOneIsMarkedSent()
         {
             StubServer.SignIn();
-            var sqm = new SubjQuesManager(StubServer.LessonId, 5005);
-            var bound = sqm.ReplyList;
+            SubjQuesManager sqm = new SubjQuesManager(StubServer.LessonId, 5005);
+            ObservableCollection<SubjQuesReplyInfo> bound = sqm.ReplyList;
             sqm.GetReplyList();
             Assert.Same(bound, sqm.ReplyList);
             Assert.Equal(new[] { 6101, 6102, 6103 }, bound.Select(r => r.ID));
 
             // the add-in's "sendsproblem" message marks the reply sent on the server
-            var messager = StubServer.Connect(out _);
+            RainMessager messager = StubServer.Connect(out _);
             messager.Send(new { op = "sendsproblem", lessonid = StubServer.LessonId, replyid = 6102 });
             for (int i = 0; i < 50 && (sqm.ReplyItem == null || !sqm.ReplyItem.IsSend); i++)
             {
@@ -57,7 +63,7 @@ namespace RainClassroom.Tests
         public void RollCall_KeepsTheCalledOrderAndTheServerPicksOnPause()
         {
             StubServer.SignIn();
-            var list = ParticipationList.Load(StubServer.LessonId);
+            ParticipationList list = ParticipationList.Load(StubServer.LessonId);
             Assert.Equal(5, list.Count);
             Assert.Equal(new[] { 2003 }, list.GetCalledListTop(4).Select(s => s.UID));
 
@@ -67,21 +73,21 @@ namespace RainClassroom.Tests
             list.RollCall(9999);
             Assert.Equal(new[] { 2003, 2005 }, list.GetCalledListTop(2).Select(s => s.UID));
             Assert.Equal(new[] { 2003, 2005, 2001 }, list.GetCalledListTop(4).Select(s => s.UID));
-            var card = list.GetNextCard();
+            StudentInfo card = list.GetNextCard();
             for (int i = 0; i < 20; i++)
             {
-                var next = list.GetNextCard();
+                StudentInfo next = list.GetNextCard();
                 Assert.NotSame(card, next);
                 card = next;
             }
 
             // a pause is answered with the student the roll stops at; the pause is then recorded
-            ThisAddIn.RainMessager = StubServer.Connect(out var inbox);
+            ThisAddIn.RainMessager = StubServer.Connect(out BlockingCollection<JObject> inbox);
             try
             {
                 Rain.Data.SignInList.CallStarted(StubServer.LessonId);
                 Rain.Data.SignInList.CallPause(StubServer.LessonId, RainProtocol.NewMsgID());
-                var stop = StubServer.Await(inbox, "rollstop");
+                JObject stop = StubServer.Await(inbox, "rollstop");
                 int uid = (int)stop["uid"];
                 Rain.Data.SignInList.CallPaused(StubServer.LessonId, null, uid, (long)stop["dt"]);
                 Thread.Sleep(300);
@@ -98,16 +104,39 @@ namespace RainClassroom.Tests
         public void Messager_ReachesTheOtherSocketOfTheLesson()
         {
             StubServer.SignIn();
-            var addIn = StubServer.Connect(out _);
-            var phone = StubServer.Connect(out var inbox);
+            RainMessager addIn = StubServer.Connect(out _);
+            RainMessager phone = StubServer.Connect(out BlockingCollection<JObject> inbox);
             int msgId = RainProtocol.NewMsgID();
             addIn.Send(new { op = "postshown", lessonid = StubServer.LessonId, postid = 6001, msgid = msgId });
 
-            var msg = StubServer.Await(inbox, "postshown");
+            JObject msg = StubServer.Await(inbox, "postshown");
             addIn.Close();
             phone.Close();
             Assert.Equal(6001, (int)msg["postid"]);
             Assert.Equal(msgId, (int)msg["msgid"]);
+        }
+
+        [Fact]
+        public void Thumbnails_TakeTheDoubtCountsBySlideId()
+        {
+            StubServer.SignIn();
+            RainPresentation pres = RainPresentation.Load(StubServer.LessonId);
+            foreach (RainClassroom.Lesson.Slide slide in pres.Slides)
+            {
+                slide.Doubt_Count = 0;
+            }
+
+            // as the thumbnails' poll reads /api/show_teacher_ppt
+            CallRet ret = Utils.PostJSON("/api/show_teacher_ppt", new { userID = ThisAddIn.ActiveUser.UserID, auth = ThisAddIn.ActiveUser.Auth, presentationID = pres.PresentationID });
+            PresentationInfoRet pirRet = new PresentationInfoRet();
+            JsonConvert.PopulateObject(ret.Response, pirRet);
+            Assert.True(pirRet.OK);
+            foreach (LessonSlideInfo info in pirRet.LessonSlides)
+            {
+                pres.Slides.Single(s => s.SlideID == info.ID).Doubt_Count = info.Doubt_Count;
+            }
+
+            Assert.Equal(new[] { 0, 2, 0, 1, 0, 3, 0, 0 }, pres.Slides.Select(s => s.Doubt_Count));
         }
     }
 }

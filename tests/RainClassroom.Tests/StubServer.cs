@@ -25,8 +25,8 @@ namespace RainClassroom.Tests
         /// <summary>A socket of the lesson whose received messages queue up in inbox.</summary>
         public static RainMessager Connect(out BlockingCollection<JObject> inbox)
         {
-            var m = new RainMessager(LessonId);
-            var box = new BlockingCollection<JObject>();
+            RainMessager m = new RainMessager(LessonId);
+            BlockingCollection<JObject> box = new BlockingCollection<JObject>();
             m.MessageReceived += box.Add;
             Assert.True(m.Connect());
             inbox = box;
@@ -39,7 +39,10 @@ namespace RainClassroom.Tests
             JObject msg;
             while (inbox.TryTake(out msg, TimeSpan.FromSeconds(5)))
             {
-                if ((string)msg["op"] == op) return msg;
+                if ((string)msg["op"] == op)
+                {
+                    return msg;
+                }
             }
             return null;
         }
