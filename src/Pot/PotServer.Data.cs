@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace RainClassroom.Pot
 {
     /// <summary>
-    /// The smart pen's data: a batch of frames (TDP) or one stroke (DrawData), in device units.
+    /// 手写板的数据：一批帧（TDP）或一笔（DrawData），单位为设备坐标。
     /// </summary>
     public partial class PotServer
     {
@@ -22,14 +22,14 @@ namespace RainClassroom.Pot
         }
     }
 
-    /// <summary>A pen point; t is 0 for writing, 1 for erasing.</summary>
+    /// <summary>笔的一个点；t 为 0 是书写，1 是擦除。</summary>
     public class PotPoint
     {
         public PotXY pt { get; set; }
         public int t { get; set; }
     }
 
-    /// <summary>Position and pen size of a point.</summary>
+    /// <summary>点的位置和笔的大小。</summary>
     public class PotXY
     {
         public double x { get; set; }
