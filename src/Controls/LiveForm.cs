@@ -97,20 +97,20 @@ namespace RainClassroom
     {
         private readonly LiveSession session = new LiveSession();
         private readonly MemoryStream chunk = new MemoryStream();
-        private readonly Label tip = new Label { Dock = DockStyle.Top, Height = 60, TextAlign = ContentAlignment.MiddleCenter, Text = "开始语音直播？" };
+        private readonly Label tip = new Label { Dock = DockStyle.Top, Height = 60, TextAlign = ContentAlignment.MiddleCenter, Text = RainData.Properties.Resources.livetip };
         private WaveInEvent waveIn;
         private float? savedVolume;
 
         public LiveForm()
         {
-            Text = "直播";
+            Text = RainData.Properties.Resources.live;
             FormBorderStyle = FormBorderStyle.FixedDialog;
             StartPosition = FormStartPosition.CenterScreen;
             MinimizeBox = false;
             MaximizeBox = false;
             ClientSize = new System.Drawing.Size(300, 110);
-            Button startBtn = new Button { Text = "开始", Location = new Point(60, 70), Width = 80 };
-            Button cancelBtn = new Button { Text = "取消", Location = new Point(160, 70), Width = 80, DialogResult = DialogResult.Cancel };
+            Button startBtn = new Button { Text = RainData.Properties.Resources.startonlive, Location = new Point(60, 70), Width = 80 };
+            Button cancelBtn = new Button { Text = RainData.Properties.Resources.cancel, Location = new Point(160, 70), Width = 80, DialogResult = DialogResult.Cancel };
             startBtn.Click += (s, e) =>
             {
                 if (StartCapture())
@@ -119,7 +119,7 @@ namespace RainClassroom
                 }
                 else
                 {
-                    tip.Text = "无法打开麦克风";
+                    tip.Text = RainData.Properties.Resources.micfailed;
                 }
             };
             Controls.Add(tip);

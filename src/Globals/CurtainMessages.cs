@@ -65,12 +65,15 @@ namespace RainClassroom
                     curtain.RollStop(ThisAddIn.ActiveLesson.ID, (int?)m["msgid"], (int)m["uid"], (long?)m["dt"] ?? 0);
                     break;
                 case "rollcallstart":
-                    // The roll-call panel is opened first when it isn't open.
+                    // The roll-call panel is opened first when it isn't open; with nobody in class it stays on the not-ready panel.
                     if (!curtain.RollCallOpen)
                     {
                         curtain.ShowRollCallReady(ThisAddIn.Participations.Count);
                     }
-                    curtain.ShowRollCallStart((int)m["lessonid"], (int?)m["msgid"]);
+                    if (ThisAddIn.Participations.Count > 0)
+                    {
+                        curtain.ShowRollCallStart((int)m["lessonid"], (int?)m["msgid"]);
+                    }
                     break;
                 case "problemtime":
                     curtain.SetProblemTime((bool)m["issend"], ((DateTime?)m["endtime"])?.ToUniversalTime(), ((DateTime?)m["starttime"])?.ToUniversalTime());

@@ -83,6 +83,10 @@ namespace RainData.Properties
         public static string String_GENERAL_ERROR => GetString("String_GENERAL_ERROR");
         public static string turnofflive => GetString("turnofflive");
         public static string whiteboards => GetString("whiteboards");
+        public static string live => GetString("live");
+        public static string livetip => GetString("livetip");
+        public static string cancel => GetString("cancel");
+        public static string micfailed => GetString("micfailed");
 
         public static Bitmap bonlive => GetBitmap("bonlive");
         public static Bitmap eraser => GetBitmap("eraser");
