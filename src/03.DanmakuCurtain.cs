@@ -343,7 +343,7 @@ namespace Rain
                 {
                     try
                     {
-                        if (postRet.OK)
+                        if (postRet != null && postRet.OK)
                         {
                             try
                             {

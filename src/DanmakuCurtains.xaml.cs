@@ -611,7 +611,7 @@ namespace Rain
 
             if (data.data_points.Count > 0)
             {
-                if (data.data_points[0].pt.w > 0)
+                if (data.data_points[0] != null && data.data_points[0].pt.w > 0)
                 {
                     dattr.Width = data.data_points[0].pt.w * scale;
                     dattr.Height = data.data_points[0].pt.h * scale;
@@ -619,8 +619,7 @@ namespace Rain
             }
             for (int i = 0; i < data.data_points.Count; i++)
             {
-                // Null entries in data_points are skipped. The width is still read from the first
-                // element before that check.
+                // Null entries in data_points are skipped.
                 if (data.data_points[i] != null)
                 {
                     stylusPoints.Add(new StylusPoint(data.data_points[i].pt.x * scale + left_x, data.data_points[i].pt.y * scale + top_y));
@@ -716,7 +715,7 @@ namespace Rain
             }
             catch (Exception e)
             {
-                string f = e.Message;
+                Globals.ThisAddIn.log("DrawStrokes: " + e.Message);
             }
         }
         /// <summary>
@@ -781,7 +780,7 @@ namespace Rain
             }
             catch (Exception e)
             {
-                string f = e.Message;
+                Globals.ThisAddIn.log("DrawStrokes: " + e.Message);
             }
         }
         void Pen_Click(object sender, RoutedEventArgs e)
