@@ -651,7 +651,11 @@ namespace Rain
                             }
                         }
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        _LiveForm = null;
+                        Globals.ThisAddIn.log("LiveBtn_Click: " + ex.Message);
+                    }
 
                     try
                     {
