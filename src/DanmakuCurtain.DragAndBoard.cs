@@ -20,7 +20,7 @@ using System.Windows.Shapes;
 namespace Rain
 {
     /// <summary>
-    /// DanmuCurtain.xaml 的交互逻辑
+    /// DanmakuCurtain.xaml 的交互逻辑
     /// </summary>
     public partial class DanmakuCurtain : UserControl, IWin
     {
@@ -34,7 +34,7 @@ namespace Rain
             if (DragInProgress == false)
             {
                 //大概检测一下是否已对QRPanel进行操作，用于决定switch内容,若未执行操作则会进入Body
-                MouseHitType = SetHitType(QRCodePanel, Mouse.GetPosition(mCanvas));
+                MouseHitType = GetHitType(QRCodePanel, Mouse.GetPosition(mCanvas));
 
                 // Set the appropriate cursor.
                 SetMouseCursor();

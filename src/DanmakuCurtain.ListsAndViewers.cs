@@ -179,15 +179,15 @@ namespace Rain
         /// <summary>
         /// 切换课堂活动菜单
         /// </summary>
-        /// <param name="probSended">是否已发送</param>
-        private void SwitchProbMenu(bool probSended)
+        /// <param name="probSent">是否已发送</param>
+        private void SwitchProbMenu(bool probSent)
         {
             // Removes every problem entry first, so entries from the previous sent/unsent state
             // never linger.
             ClearProbMenu();
             sendProblemMenu.Clear();
 
-            if (probSended)
+            if (probSent)
             {
                 // Index 0 is the pre-send entry and is shown only before sending. After sending,
                 // entry 1 always appears, entry 2 only when a time limit is set, and entry 3 only
@@ -306,7 +306,7 @@ namespace Rain
             if (pqInfo.IsPaper)
             {
                 SCVM.StatusClear();
-                SCVM.ConfirmText = LHO.GetMsgLableValue("sendconfirm", true) + "「" + pqInfo.Title + "」?";
+                SCVM.ConfirmText = LHO.GetMsgLabelValue("sendconfirm", true) + "「" + pqInfo.Title + "」?";
                 SCVM.ConfirmVisible = true;
                 // SendMethod must be assigned before the confirm panel shows, because
                 // SendConfirm_Click calls it without checking.
@@ -385,7 +385,7 @@ namespace Rain
             if (pqInfo.IsPaper)
             {
                 // Success here shows only the sending state. The success message comes later from
-                // QuizSended.
+                // QuizSent.
                 if (Globals.ThisAddIn.ActiveUser.PM.SendQuiz(ref pqInfo))
                 {
                     SCVM.StatusClear();
@@ -406,7 +406,7 @@ namespace Rain
         /// <summary>
         /// 发送成功
         /// </summary>
-        public void QuizSended()
+        public void QuizSent()
         {
             // Success is shown only if the confirm panel is still open. Otherwise nothing is
             // displayed.
@@ -582,8 +582,8 @@ namespace Rain
         private void CollectPaper_Click(object sender, RoutedEventArgs e)
         {
             SCVM.StatusClear();
-            SCVM.ConfirmText = LHO.GetMsgLableValue("confirmcollect", true);
-            SCVM.ConfirmTip = LHO.GetMsgLableValue("confirmcollecttip", true);
+            SCVM.ConfirmText = LHO.GetMsgLabelValue("confirmcollect", true);
+            SCVM.ConfirmTip = LHO.GetMsgLabelValue("confirmcollecttip", true);
             SCVM.ConfirmVisible = true;
             SendMethod = CollectPaper;
             ShowConfirm();
@@ -942,7 +942,7 @@ namespace Rain
             if (PVM.SendEnable)
             {
                 SCVM.StatusClear();
-                SCVM.ConfirmText = LHO.GetMsgLableValue("sendpostconfirm", true);
+                SCVM.ConfirmText = LHO.GetMsgLabelValue("sendpostconfirm", true);
                 SCVM.ConfirmVisible = true;
                 SendMethod = SendPost;
                 ShowConfirm();
@@ -1117,7 +1117,7 @@ namespace Rain
             if (SRVM.SendEnable)
             {
                 SCVM.StatusClear();
-                SCVM.ConfirmText = LHO.GetMsgLableValue("sendsubjreplyconfirm", true);
+                SCVM.ConfirmText = LHO.GetMsgLabelValue("sendsubjreplyconfirm", true);
                 SCVM.ConfirmVisible = true;
                 SendMethod = SendSubjReply;
                 ShowConfirm();

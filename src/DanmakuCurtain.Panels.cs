@@ -307,8 +307,8 @@ namespace Rain
             // The sending status panel is shown and focused before the request starts, so the user
             // sees progress during the blocking call.
             SCVM.StatusClear();
-            SCVM.SendingText = LHO.GetMsgLableValue("sending");
-            SCVM.SendingTip = LHO.GetMsgLableValue("sendsuccesstip1");
+            SCVM.SendingText = LHO.GetMsgLabelValue("sending");
+            SCVM.SendingTip = LHO.GetMsgLabelValue("sendsuccesstip1");
             SCVM.SendingVisible = true;
             ShowConfirm();
             cancelBtn.Focus();
@@ -387,14 +387,14 @@ namespace Rain
                             catch
                             {
                                 SwitchSendStatus();
-                                Globals.ThisAddIn.ShowMessage(LHO.GetMsgLableValue("failedtip1"), null, false, -1);
+                                Globals.ThisAddIn.ShowMessage(LHO.GetMsgLabelValue("failedtip1"), null, false, -1);
                                 return;
                             }
                         }
                         else
                         {
                             SwitchSendStatus();
-                            Globals.ThisAddIn.ShowMessage(LHO.GetMsgLableValue("failedtip2"), null, false, -1);
+                            Globals.ThisAddIn.ShowMessage(LHO.GetMsgLabelValue("failedtip2"), null, false, -1);
                             return;
                         }
                     }
@@ -532,18 +532,18 @@ namespace Rain
         {
             if (started)
             {
-                rollBtn.Content = LHO.GetMsgLableValue("pause");
+                rollBtn.Content = LHO.GetMsgLabelValue("pause");
                 rollBtn.IsChecked = true;
                 rollBtn.Focus();
-                tip.Text = LHO.GetMsgLableValue("rollcalling");
+                tip.Text = LHO.GetMsgLabelValue("rollcalling");
             }
             else
             {
-                rollBtn.Content = LHO.GetMsgLableValue("rolling");
+                rollBtn.Content = LHO.GetMsgLabelValue("rolling");
                 rollBtn.IsChecked = false;
                 rollBtn.IsEnabled = true;
                 rollBtn.Focus();
-                tip.Text = LHO.GetMsgLableValue("theone");
+                tip.Text = LHO.GetMsgLabelValue("theone");
             }
         }
         #endregion 
@@ -586,9 +586,9 @@ namespace Rain
                 // Fill-in-the-blank answers use the vertical chart layout; choices and polls use
                 // the horizontal one.
                 if (ProblemSlide.Problem.Type == "FillBlank")
-                    colChart.IsVerticle = true;
+                    colChart.IsVertical = true;
                 else
-                    colChart.IsVerticle = false;
+                    colChart.IsVertical = false;
 
                 colChartLoading.Visibility = Visibility.Visible;
                 columnChartGrid.Visibility = Visibility.Visible;
@@ -632,8 +632,8 @@ namespace Rain
         public void ProblemLimitProlong(int problemid, int limit)
         {
             SCVM.StatusClear();
-            SCVM.SendingText = LHO.GetMsgLableValue("pending");
-            SCVM.SendingTip = LHO.GetMsgLableValue("pendingsuccess");
+            SCVM.SendingText = LHO.GetMsgLabelValue("pending");
+            SCVM.SendingTip = LHO.GetMsgLabelValue("pendingsuccess");
             SCVM.SendingVisible = true;
             ShowConfirm();
             cancelBtn.Focus();
@@ -1132,11 +1132,11 @@ namespace Rain
                 // The empty-list text depends on whether comments are enabled for the lesson.
                 if (Globals.ThisAddIn.ActiveLesson.DanmuOn)
                 {
-                    noDanmuLabel.Content = LHO.GetMsgLableValue("danmutip1");
+                    noDanmuLabel.Content = LHO.GetMsgLabelValue("danmutip1");
                 }
                 else
                 {
-                    noDanmuLabel.Content = LHO.GetMsgLableValue("danmutip2");
+                    noDanmuLabel.Content = LHO.GetMsgLabelValue("danmutip2");
                 }
                 dBackBtn.Focus();
             }

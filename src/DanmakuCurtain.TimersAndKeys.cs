@@ -81,7 +81,7 @@ namespace Rain
         private void DelayMaskTimer_Tick(object sender, EventArgs e)
         {
             delayMaskTimer.Stop();
-            screenCaputre.StartCaputre(IVAL, lastSize);
+            screenCapture.StartCapture(IVAL, lastSize);
         }
         #endregion
 
@@ -364,11 +364,11 @@ namespace Rain
                 {
                     secs += 1;
                 }
-                formatString = string.Format("{0}{1}{2}{3}", delta.Hours, LHO.GetMsgLableValue("unit_hh"), secs, LHO.GetMsgLableValue("unit_mm"));
+                formatString = string.Format("{0}{1}{2}{3}", delta.Hours, LHO.GetMsgLabelValue("unit_hh"), secs, LHO.GetMsgLabelValue("unit_mm"));
             }
             else
             {
-                formatString = string.Format("{0}{1}{2}{3}", delta.Minutes, LHO.GetMsgLableValue("unit_mm"), delta.Seconds, LHO.GetMsgLableValue("unit_ss"));
+                formatString = string.Format("{0}{1}{2}{3}", delta.Minutes, LHO.GetMsgLabelValue("unit_mm"), delta.Seconds, LHO.GetMsgLabelValue("unit_ss"));
             }
             return formatString;
         }
@@ -389,7 +389,7 @@ namespace Rain
             return formatString;
         }
 
-        public bool ThumbnaiShown
+        public bool ThumbnailShown
         {
             get
             {
@@ -885,7 +885,7 @@ namespace Rain
 
         public void SetCallStop()
         {
-            tip.Text = LHO.GetMsgLableValue("theone");
+            tip.Text = LHO.GetMsgLabelValue("theone");
             SetCallCard(csi);
 
             rollBtn.IsEnabled = true;
@@ -947,7 +947,7 @@ namespace Rain
         }
         private Int32 GetHWnd()
         {
-            return RainGlobals.ThisAddIn.GetWndHandler();
+            return RainGlobals.ThisAddIn.GetWndHandle();
         }
         #endregion
 

@@ -355,7 +355,7 @@ namespace Rain
         /// Cancelling restores the canvas hidden by ScreenSBtn_Click and gives focus back to the
         /// slide show.
         /// </summary>
-        private void OnScreenCaputreCancelled(object sender, EventArgs e)
+        private void OnScreenCaptureCancelled(object sender, EventArgs e)
         {
             MCBVM.BoxOpen = false;
             mCanvas.Visibility = Visibility.Visible;
@@ -364,7 +364,7 @@ namespace Rain
             ActiveSlideShowWnd();
         }
 
-        private void OnScreenCaputred(object sender, ScreenCaputredEventArgs e)
+        private void OnScreenCaptured(object sender, ScreenCapturedEventArgs e)
         {
             lastSize = new Size((double)e.Bmp.Width, (double)e.Bmp.Height);
             MCBVM.BoxOpen = false;
@@ -412,8 +412,8 @@ namespace Rain
         {
             // Subscribes with +=; calling this more than once would attach every handler again and
             // rebuild the button list.
-            screenCaputre.ScreenCaputred += OnScreenCaputred;
-            screenCaputre.ScreenCaputreCancelled += OnScreenCaputreCancelled;
+            screenCapture.ScreenCaptured += OnScreenCaptured;
+            screenCapture.ScreenCaptureCancelled += OnScreenCaptureCancelled;
             double btnH = 72;
             double btnW = 62;
             double fontsize = 12;
@@ -765,7 +765,7 @@ namespace Rain
         /// top 50, width 200 and point (105, 55) gives UL; (150, 100) gives Body. Points exactly on
         /// the border count as inside.
         /// </summary>
-        private HitType SetHitType(Grid rect, Point point)
+        private HitType GetHitType(Grid rect, Point point)
         {
             // Relies on Canvas.Left/Top and Width/Height being set explicitly, as SetQRCodePanel
             // does.
@@ -826,7 +826,7 @@ namespace Rain
         {
             // Any press on the canvas closes the magic box first, even outside the panel.
             if (MCBVM.BoxOpen) MCBVM.BoxOpen = false;
-            MouseHitType = SetHitType(QRCodePanel, Mouse.GetPosition(mCanvas));
+            MouseHitType = GetHitType(QRCodePanel, Mouse.GetPosition(mCanvas));
             SetMouseCursor();
             if (MouseHitType == HitType.None) return;         
             // A brush with alpha 1 is practically invisible but makes the whole canvas

@@ -145,7 +145,7 @@ namespace Rain
         public int interval = 60;
         private DrawingAttributes dattribute = new DrawingAttributes();
         private bool SWndActive = true;
-        private readonly ScreenCaputre screenCaputre = new ScreenCaputre();
+        private readonly ScreenCapture screenCapture = new ScreenCapture();
         private double qrMinWidth = 285d;
         private double qrMinHeight = 355d;
 
@@ -160,7 +160,7 @@ namespace Rain
             // ThisAddIn.LanguageHelperObj, ActiveUser and their settings, so these must already be
             // set when the control is created.
             LHO.SetLanguage(ThisAddIn.LanguageHelperObj.SelectedLanguage.CultureName);
-            LangeReOrder(ThisAddIn.LanguageHelperObj.SelectedLanguage.CultureName);
+            ShowLanguageLabel(ThisAddIn.LanguageHelperObj.SelectedLanguage.CultureName);
             //隐藏所有控件使应用面板没有虚影
             moocCanvas.Visibility = System.Windows.Visibility.Hidden;
             sendViewbox.Visibility = System.Windows.Visibility.Hidden;
@@ -373,9 +373,9 @@ namespace Rain
             mCanvas.Visibility = Visibility.Visible;
         }
 
-        public void SetLange()
+        public void SetLanguage()
         {
-            // The whole body runs through Dispatcher.Invoke, so SetLange can be called from any
+            // The whole body runs through Dispatcher.Invoke, so SetLanguage can be called from any
             // thread. Invoke blocks the caller until the UI thread has applied the new texts.
             this.Dispatcher.Invoke(new Action(() => {
             LHO.SetLanguage(ThisAddIn.LanguageHelperObj.SelectedLanguage.CultureName);
@@ -461,17 +461,17 @@ namespace Rain
             QRCodeBtn.Text = RainData.Properties.Resources.qrcode;
             RandomCallBtn.Text = RainData.Properties.Resources.rollcall;
             //左下角按钮
-            LangeReOrder(ThisAddIn.LanguageHelperObj.SelectedLanguage.CultureName);
+            ShowLanguageLabel(ThisAddIn.LanguageHelperObj.SelectedLanguage.CultureName);
             }));
         }
 
-        private void LangeReOrder(string culname) {
+        private void ShowLanguageLabel(string cultureName) {
             // Only Chinese ("zh-Hans", "zh-CN") and English ("en-US", "en") culture names are
             // matched. Any other culture leaves both labels as they were.
-            if(culname=="zh-Hans" || culname == "zh-CN") {
+            if(cultureName=="zh-Hans" || cultureName == "zh-CN") {
                 enLabel.Visibility = Visibility.Hidden;
                 chLabel.Visibility = Visibility.Visible;
-            } else if(culname == "en-US" || culname == "en") {
+            } else if(cultureName == "en-US" || cultureName == "en") {
                 chLabel.Visibility = Visibility.Hidden;
                 enLabel.Visibility = Visibility.Visible;
             }

@@ -22,7 +22,7 @@ namespace RainClassroom
     }
 
     /// <summary>
-    /// 题目结果柱状图：每个选项（或填空答案）一根柱子和人数。IsVerticle 时各项竖排、柱子横向。
+    /// 题目结果柱状图：每个选项（或填空答案）一根柱子和人数。IsVertical 时各项竖排、柱子横向。
     /// </summary>
     public class ColumnControl : UserControl
     {
@@ -41,7 +41,7 @@ namespace RainClassroom
         private readonly Button closeBtn = new Button { Content = "\u2715", Width = 36, Height = 36, FontSize = 18, Margin = new Thickness(4) };
         private List<string> compare = new List<string>();
         private bool isComColVisible;
-        private bool isVerticle;
+        private bool isVertical;
 
         public ColumnControl()
         {
@@ -76,10 +76,10 @@ namespace RainClassroom
             remove { RemoveHandler(CloseWindowEvent, value); }
         }
 
-        public bool IsVerticle
+        public bool IsVertical
         {
-            get { return isVerticle; }
-            set { isVerticle = value; }
+            get { return isVertical; }
+            set { isVertical = value; }
         }
 
         /// <summary>多选题：正确答案是 CompareColumn 各项合成的一个组合，答案行连写（如 ✓ AC）；须在 CompareColumn 之前设置。</summary>
@@ -157,7 +157,7 @@ namespace RainClassroom
                 TextBlock count = new TextBlock { Text = kv.Value.ToString(), FontSize = 18, Margin = new Thickness(6) };
                 TextBlock label = new TextBlock { Text = kv.Key, FontSize = 18, TextTrimming = TextTrimming.CharacterEllipsis, Foreground = right ? RightBrush : Brushes.Black, Margin = new Thickness(6) };
                 StackPanel cell = new StackPanel();
-                if (isVerticle)
+                if (isVertical)
                 {
                     // 各项竖排：答案在左，横向柱子，人数在柱后
                     chart.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });

@@ -21,7 +21,7 @@ namespace RainClassroom
         void ShowRollCallReady(int num);
         bool RollCallOpen { get; }
         void SetProblemTime(bool isSend, DateTime? endTime, DateTime? startTime);
-        void QuizSended();
+        void QuizSent();
         void QuizCollected();
         void ShowAnswer(bool show);
         void ShowProfile(bool show);
@@ -79,7 +79,7 @@ namespace RainClassroom
                     curtain.SetProblemTime((bool)m["issend"], ((DateTime?)m["endtime"])?.ToUniversalTime(), ((DateTime?)m["starttime"])?.ToUniversalTime());
                     break;
                 case "quizsent":
-                    curtain.QuizSended();
+                    curtain.QuizSent();
                     break;
                 case "quizcollected":
                     curtain.QuizCollected();

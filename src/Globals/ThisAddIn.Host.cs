@@ -75,7 +75,7 @@ namespace RainClassroom.Globals
             Rain.DanmakuCurtain curtain = new Rain.DanmakuCurtain();
             NTWin ntWin = new NTWin(curtain, wn.HWND);
             curtain.SetParent(ntWin);
-            curtain.SetLange();
+            curtain.SetLanguage();
             // The menu entry and the magic box button start as "turn comments on".
             curtain.DanmuSwitch(ActiveLesson.DanmuOn);
             // Shown first: it then covers the show window, whose size the curtain takes.

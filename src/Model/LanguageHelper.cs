@@ -49,16 +49,16 @@ namespace Rain.Data
             OnPropertyChanged("Item[]");
         }
 
-        public string GetMsgLableValue(string key)
+        public string GetMsgLabelValue(string key)
         {
-            return GetMsgLableValue(key, false);
+            return GetMsgLabelValue(key, false);
         }
 
         /// <summary>
         /// 文字（label）或提示信息（msg：确认框中的整句提问）在当前语言中的值。
         /// </summary>
         /// <param name="isMsg">true：取提示信息 "msg_&lt;key&gt;"</param>
-        public string GetMsgLableValue(string key, bool isMsg)
+        public string GetMsgLabelValue(string key, bool isMsg)
         {
             return RainData.Properties.Resources.GetString(isMsg ? "msg_" + key : key);
         }

@@ -25,7 +25,7 @@ namespace RainClassroom.Tests
             public void ShowRollCallReady(int num) { Add("ShowRollCallReady", num); }
             public bool RollCallOpen { get { return false; } }
             public void SetProblemTime(bool isSend, DateTime? endTime, DateTime? startTime) { Add("SetProblemTime", isSend, endTime?.ToString("u"), startTime?.ToString("u")); }
-            public void QuizSended() { Add("QuizSended"); }
+            public void QuizSent() { Add("QuizSent"); }
             public void QuizCollected() { Add("QuizCollected"); }
             public void ShowAnswer(bool show) { Add("ShowAnswer", show); }
             public void ShowProfile(bool show) { Add("ShowProfile", show); }

@@ -11,9 +11,9 @@ using System.Windows.Shapes;
 
 namespace RainClassroom
 {
-    public class ScreenCaputredEventArgs : EventArgs
+    public class ScreenCapturedEventArgs : EventArgs
     {
-        public ScreenCaputredEventArgs(Bitmap bmp)
+        public ScreenCapturedEventArgs(Bitmap bmp)
         {
             Bmp = bmp;
         }
@@ -22,17 +22,17 @@ namespace RainClassroom
     }
 
     /// <summary>
-    /// 截屏：截下整个屏幕并全屏显示，教师拖出一块区域。选定后 ScreenCaputred，Esc 或右键 ScreenCaputreCancelled。
+    /// 截屏：截下整个屏幕并全屏显示，教师拖出一块区域。选定后 ScreenCaptured，Esc 或右键 ScreenCaptureCancelled。
     /// </summary>
-    public class ScreenCaputre
+    public class ScreenCapture
     {
-        public event EventHandler<ScreenCaputredEventArgs> ScreenCaputred;
-        public event EventHandler ScreenCaputreCancelled;
+        public event EventHandler<ScreenCapturedEventArgs> ScreenCaptured;
+        public event EventHandler ScreenCaptureCancelled;
 
         /// <summary>
         /// maskPercent：选区外暗色遮罩的不透明度（百分比）；lastSize：上次选区的大小（像素），预置为居中的选区。
         /// </summary>
-        public void StartCaputre(int maskPercent, System.Windows.Size? lastSize)
+        public void StartCapture(int maskPercent, System.Windows.Size? lastSize)
         {
             System.Drawing.Rectangle bounds = System.Windows.Forms.SystemInformation.VirtualScreen;
             Bitmap screen = new Bitmap(bounds.Width, bounds.Height);
@@ -46,11 +46,11 @@ namespace RainClassroom
                 screen.Dispose();
                 if (win.Result != null)
                 {
-                    ScreenCaputred?.Invoke(this, new ScreenCaputredEventArgs(win.Result));
+                    ScreenCaptured?.Invoke(this, new ScreenCapturedEventArgs(win.Result));
                 }
                 else
                 {
-                    ScreenCaputreCancelled?.Invoke(this, EventArgs.Empty);
+                    ScreenCaptureCancelled?.Invoke(this, EventArgs.Empty);
                 }
             };
             win.Show();
