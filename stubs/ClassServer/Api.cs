@@ -34,7 +34,7 @@ namespace ClassServer
 
         static JsonArray Counts(IEnumerable<KeyValuePair<string, int>> counts)
         {
-            return Arr(counts.Select(c => (JsonNode)new JsonObject { ["Key"] = c.Key, ["Value"] = c.Value }));
+            return Arr(counts.Select(c => new JsonObject { ["Key"] = c.Key, ["Value"] = c.Value }));
         }
 
         static JsonObject Problem(JsonNode p)
@@ -148,7 +148,7 @@ namespace ClassServer
                 return Ok(new JsonObject
                 {
                     ["PresentationID"] = (int)pr["id"],
-                    ["Slides"] = Arr(pr["slides"].AsArray().Select(s => (JsonNode)new JsonObject
+                    ["Slides"] = Arr(pr["slides"].AsArray().Select(s => new JsonObject
                     {
                         ["SlideID"] = (int)s["id"],
                         ["SlideIndex"] = (int)s["index"],
@@ -167,7 +167,7 @@ namespace ClassServer
                 }
                 return Ok(new JsonObject
                 {
-                    ["LessonSlides"] = Arr(pr["slides"].AsArray().Select(s => (JsonNode)new JsonObject { ["ID"] = (int)s["id"], ["Doubt_Count"] = (int)s["doubt_count"] }))
+                    ["LessonSlides"] = Arr(pr["slides"].AsArray().Select(s => new JsonObject { ["ID"] = (int)s["id"], ["Doubt_Count"] = (int)s["doubt_count"] }))
                 });
             });
 
@@ -299,7 +299,7 @@ namespace ClassServer
                 }
                 return Ok(new JsonObject
                 {
-                    ["Students"] = Arr(state.Array("students").Select(s => (JsonNode)new JsonObject { ["UID"] = (int)s["uid"], ["Name"] = (string)s["name"], ["SID"] = (string)s["sid"], ["Avatar"] = (string)s["avatar"] })),
+                    ["Students"] = Arr(state.Array("students").Select(s => new JsonObject { ["UID"] = (int)s["uid"], ["Name"] = (string)s["name"], ["SID"] = (string)s["sid"], ["Avatar"] = (string)s["avatar"] })),
                     ["Called"] = l["called"].DeepClone()
                 });
             });
@@ -308,9 +308,9 @@ namespace ClassServer
             Post(app, state, "/api/paper/directory", (b, _) =>
             {
                 int lessonId = (int)b["lesson_id"], folderId = (int)b["folder_id"];
-                IEnumerable<JsonNode> items = state.Array("paper_folders").Where(f => (int)f["parent_id"] == folderId).Select(f => (JsonNode)PaperItem(f, "folder"))
-                    .Concat(state.Array("quizzes").Where(q => (int)q["folder_id"] == folderId && (int)q["lesson_id"] == lessonId).OrderByDescending(q => (int)q["id"]).Select(q => (JsonNode)PaperItem(q, "quiz")))
-                    .Concat(state.Array("papers").Where(p => (int)p["folder_id"] == folderId).Select(p => (JsonNode)PaperItem(p, "paper")));
+                IEnumerable<JsonNode> items = state.Array("paper_folders").Where(f => (int)f["parent_id"] == folderId).Select(f => PaperItem(f, "folder"))
+                    .Concat(state.Array("quizzes").Where(q => (int)q["folder_id"] == folderId && (int)q["lesson_id"] == lessonId).OrderByDescending(q => (int)q["id"]).Select(q => PaperItem(q, "quiz")))
+                    .Concat(state.Array("papers").Where(p => (int)p["folder_id"] == folderId).Select(p => PaperItem(p, "paper")));
                 return Ok(new JsonObject { ["Items"] = Arr(items) });
             });
 

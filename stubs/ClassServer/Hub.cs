@@ -43,15 +43,15 @@ namespace ClassServer
                         ms.Write(buffer, 0, r.Count);
                     } while (!r.EndOfMessage);
                     string text = Encoding.UTF8.GetString(ms.ToArray());
-                    JsonObject reply = Apply(lessonId, text);
-                    if (reply == Dropped)
+                    JsonObject answer = Apply(lessonId, text);
+                    if (answer == Dropped)
                     {
                         continue;
                     }
                     await Relay(lessonId, ws, text);
-                    if (reply != null)
+                    if (answer != null)
                     {
-                        Broadcast(lessonId, reply);
+                        Broadcast(lessonId, answer);
                     }
                 }
             }
