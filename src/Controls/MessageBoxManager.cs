@@ -9,7 +9,7 @@ namespace System.Windows.Forms
             RainClassroom.NTWin win = RainClassroom.UIWindows.NTWin;
             if (win != null && !win.CheckAccess())
             {
-                return (DialogResult)win.Dispatcher.Invoke(show);
+                return win.Dispatcher.Invoke(show);
             }
             Form owner = Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null;
             if (owner != null && owner.InvokeRequired)

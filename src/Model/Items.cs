@@ -37,8 +37,7 @@ namespace RainClassroom
     public class ProblemTimerItem : NotifyBase
     {
         private string unit;
-        // System.Drawing.Bitmap，或 null
-        private readonly object image;
+        private readonly System.Drawing.Bitmap image;
 
         public ProblemTimerItem(string num, string unitKey, TimeScale scale, System.Drawing.Bitmap image, bool sendable)
         {
@@ -74,7 +73,7 @@ namespace RainClassroom
 
         public ImageSource Image
         {
-            get { return ImageUtils.BitmapToImageSource(image as System.Drawing.Bitmap); }
+            get { return ImageUtils.BitmapToImageSource(image); }
         }
     }
 

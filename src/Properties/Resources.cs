@@ -14,8 +14,8 @@ namespace RainData.Properties
         private static readonly Assembly assembly = typeof(Resources).Assembly;
         private static readonly ResourceManager zh = new ResourceManager("RainData.Properties.Texts_zh", assembly);
         private static readonly ResourceManager en = new ResourceManager("RainData.Properties.Texts_en", assembly);
-        // Bitmap，按名称缓存
-        private static readonly Dictionary<string, object> bitmaps = new Dictionary<string, object>();
+        // 按名称缓存
+        private static readonly Dictionary<string, Bitmap> bitmaps = new Dictionary<string, Bitmap>();
 
         /// <summary>
         /// 当前语言为英文（否则为中文）。
@@ -43,7 +43,7 @@ namespace RainData.Properties
         {
             lock (bitmaps)
             {
-                object bmp;
+                Bitmap bmp;
                 if (!bitmaps.TryGetValue(name, out bmp))
                 {
                     using (Stream s = GetImageStream(name))
@@ -53,7 +53,7 @@ namespace RainData.Properties
                     }
                     bitmaps[name] = bmp;
                 }
-                return (Bitmap)bmp;
+                return bmp;
             }
         }
 
