@@ -121,7 +121,7 @@ namespace Rain
         {
             // Setting SelectedIndex raises PenColor_SelectionChanged, which applies the colour to
             // dattribute.
-            rects.SelectedIndex = 0;
+            rects.SelectedIndex = PENCOLOR_RED;
             ShowToast(RainData.Properties.Resources.changered, 3);
         }
 
@@ -130,7 +130,7 @@ namespace Rain
         /// </summary>
         internal void ChangePenColor_Blue()
         {
-            rects.SelectedIndex = 4;
+            rects.SelectedIndex = PENCOLOR_BLUE;
             ShowToast(RainData.Properties.Resources.changeblue, 3);
         }
 
@@ -139,14 +139,13 @@ namespace Rain
         /// </summary>
         internal void ChangePenColor_Black()
         {
-            rects.SelectedIndex = 6;
+            rects.SelectedIndex = PENCOLOR_BLACK;
             ShowToast(RainData.Properties.Resources.changeblack, 3);
         }
 
         private void BoardSwitch_Click(object sender, RoutedEventArgs e)
         {
-            var checked1 = (sender as ToggleButton).IsChecked;
-            if (checked1 == true)
+            if ((sender as ToggleButton).IsChecked == true)
             {
                 TipVM.TipText = RainData.Properties.Resources.boardswitchtip2;
             }
@@ -255,13 +254,13 @@ namespace Rain
                 RenderTargetBitmap rtb = new RenderTargetBitmap((int)inkCanvas.ActualWidth, (int)inkCanvas.ActualHeight, 96d, 96d, PixelFormats.Default);
                 rtb.Render(inkCanvas);
 
-                var crop = new JpegBitmapEncoder();
-                crop.Frames.Add(BitmapFrame.Create(rtb));
+                var encoder = new JpegBitmapEncoder();
+                encoder.Frames.Add(BitmapFrame.Create(rtb));
                 // The stream is closed before the upload thread starts, so the upload only ever
                 // reads a fully written file.
-                var stm = File.Open(filepath, FileMode.Create);
-                crop.Save(stm);
-                stm.Close();
+                var stream = File.Open(filepath, FileMode.Create);
+                encoder.Save(stream);
+                stream.Close();
                 
                 // Uploading and posting run on a separate thread so the UI does not wait on the
                 // network. SendInkBoard, and any toast it shows, also runs on that thread.

@@ -408,9 +408,6 @@ namespace Rain
             if (lastStroke != null && lastStroke.StylusPoints.Count > 0)
             {
                 Color lastStrokeColor = lastStroke.DrawingAttributes.Color;
-                // The colour is written as #RRGGBB hex. For example, (208, 2, 27) becomes "#D0021B".
-                string chartcolor = "#" + lastStrokeColor.R.ToString("X2") + lastStrokeColor.G.ToString("X2") + lastStrokeColor.B.ToString("X2");
-                List<StrokePoint> strokePoints = new List<StrokePoint>();
                 string action = "write";
                 // Erasing is drawn as white ink. Any white stroke is reported to the server as
                 // "erase" rather than "write".
@@ -423,13 +420,13 @@ namespace Rain
                 {
                     // Each point carries the stroke-wide width and height, its own pressure, and a
                     // UTC tick stamp taken while packing rather than when it was drawn.
-                    StrokePoint stpoints = new StrokePoint(lastStroke.StylusPoints[i].X,
+                    StrokePoint point = new StrokePoint(lastStroke.StylusPoints[i].X,
                                                             lastStroke.StylusPoints[i].Y,
                                                             lastStroke.DrawingAttributes.Width,
                                                             lastStroke.DrawingAttributes.Height,
                                                             lastStroke.StylusPoints[i].PressureFactor,
                                                             DateTime.UtcNow.Ticks);
-                    allpoints.Add(stpoints);
+                    allpoints.Add(point);
                 }
                 SendStroke(action,
                     id,
@@ -461,7 +458,8 @@ namespace Rain
         }
         public void SendStroke(string s_type, int id, List<StrokePoint> sp, Color c)
         {
-            string chartcolor = "#" + c.R.ToString("X2") + c.G.ToString("X2") + c.B.ToString("X2");
+            // The colour is written as #RRGGBB hex. For example, (208, 2, 27) becomes "#D0021B".
+            string colorHex = "#" + c.R.ToString("X2") + c.G.ToString("X2") + c.B.ToString("X2");
             RainUser user = Globals.ThisAddIn.ActiveUser;
 
             var data = new
@@ -471,13 +469,13 @@ namespace Rain
                 action = s_type,
                 board = id,
                 points = sp,
-                color = chartcolor,
+                color = colorHex,
                 dstamp = startDT,
                 duration = (endDT - startDT),
             };
             // The stroke is posted to the server, and the same payload is then broadcast live. The
             // broadcast happens whatever the post result is.
-            var postRet = Utils.PostJSON("/api/lesson/file_sharing/update_share_board_track", new
+            Utils.PostJSON("/api/lesson/file_sharing/update_share_board_track", new
             {
                 user_id = user.UserID,
                 auth = user.Auth,
@@ -487,7 +485,6 @@ namespace Rain
                 id = id,
                 data = data,
             });
-            bool rep = postRet.OK;
             Globals.ThisAddIn.RainMessager.Send(data);
         }
         /// <summary>
@@ -498,7 +495,7 @@ namespace Rain
         {
             int id = Convert.ToInt32(curPage.Tag);
             Color c = dattribute.Color;
-            string chartcolor = "#" + c.R.ToString("X2") + c.G.ToString("X2") + c.B.ToString("X2");
+            string colorHex = "#" + c.R.ToString("X2") + c.G.ToString("X2") + c.B.ToString("X2");
             RainUser user = Globals.ThisAddIn.ActiveUser;
             var data = new
             {
@@ -507,11 +504,11 @@ namespace Rain
                 action = s_type,
                 board = id,
                 points = sp,
-                color = chartcolor,
+                color = colorHex,
                 dstamp = dt,
                 duration = duration,
             };
-            var postRet = Utils.PostJSON("/api/lesson/file_sharing/update_share_board_track", new
+            Utils.PostJSON("/api/lesson/file_sharing/update_share_board_track", new
             {
                 user_id = user.UserID,
                 auth = user.Auth,
@@ -521,7 +518,6 @@ namespace Rain
                 id = id,
                 data = data,
             });
-            bool rep = postRet.OK;
             Globals.ThisAddIn.RainMessager.Send(data);
         }
         public void DrawStrokes(RainClassroom.Pot.PotServer.TDP tdp)
@@ -646,14 +642,14 @@ namespace Rain
         public void DrawPolygon(System.Windows.Point[] points, Color c)
         {
             {
-                Polyline traingle = new System.Windows.Shapes.Polyline();
-                traingle.Points = new PointCollection();
+                Polyline polygon = new System.Windows.Shapes.Polyline();
+                polygon.Points = new PointCollection();
                 for (int i = 0; i < points.Length; i++)
-                    traingle.Points.Add(points[i]);
-                traingle.StrokeThickness = 2;
-                traingle.Stroke = new SolidColorBrush(c);
-                traingle.Fill = new SolidColorBrush(c);
-                curPage.Children.Add(traingle);
+                    polygon.Points.Add(points[i]);
+                polygon.StrokeThickness = 2;
+                polygon.Stroke = new SolidColorBrush(c);
+                polygon.Fill = new SolidColorBrush(c);
+                curPage.Children.Add(polygon);
             }
         }
         public void DrawStrokes(RainClassroom.Pot.PotServer.DrawData data, bool two)

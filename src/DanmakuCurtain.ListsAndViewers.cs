@@ -130,8 +130,7 @@ namespace Rain
             {
                 if (ProblemSlide != null && ProblemSlide.Problem != null)
                 {
-                    bool isSend = ProblemSlide.Problem.IsSend;
-                    SwitchProbMenu(isSend);
+                    SwitchProbMenu(ProblemSlide.Problem.IsSend);
                     menuList.SelectedIndex = 0;
                 }
             }
@@ -235,8 +234,8 @@ namespace Rain
         /// </summary>
         private void Back_Click(object sender, RoutedEventArgs e)
         {
-            bool UIElementSelectable = false;
-            HideCurUIElement(ref UIElementSelectable, true);
+            bool handled = false;
+            HideCurUIElement(ref handled, true);
         }
 
         /// <summary>
@@ -245,8 +244,8 @@ namespace Rain
         private void PaperFolder_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // Tag must be a bool or null. A null Tag, or false, ignores the press.
-            bool? isBtn = (bool?)((Grid)sender).Tag;
-            if (isBtn == true && paperList.SelectedItem != null)
+            bool? isSelected = (bool?)((Grid)sender).Tag;
+            if (isSelected == true && paperList.SelectedItem != null)
             {
                 PaperFolderClick();
             }
@@ -290,8 +289,8 @@ namespace Rain
         /// </summary>
         private void PaperItem_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            bool? isBtn = (bool?)((Grid)sender).Tag;
-            if (isBtn == true && paperList.SelectedItem != null)
+            bool? isSelected = (bool?)((Grid)sender).Tag;
+            if (isSelected == true && paperList.SelectedItem != null)
             {
                 PaperItemClick();
             }
@@ -445,9 +444,8 @@ namespace Rain
         private void TimerOptionClick()
         {
             ProblemTimerItem ptItem = timerList.SelectedItem as ProblemTimerItem;
-            TimeScale ts = ptItem.NumScale;
 
-            switch (ts)
+            switch (ptItem.NumScale)
             {
                 case TimeScale.SECOND:
                     CDVM.HasLimit = true;
@@ -546,7 +544,6 @@ namespace Rain
         /// </summary>
         private void PostItemClick()
         {
-            PostInfo pInfo = postList.SelectedItem as PostInfo;
             postListGrid.Visibility = Visibility.Collapsed;
             ShowPost(postList.SelectedIndex);
         }
@@ -599,13 +596,13 @@ namespace Rain
             // stays open and the button stays enabled.
             if (Globals.ThisAddIn.ActiveLesson.PCRM.QuizID > 0)
             {
-                RainUser duser = Globals.ThisAddIn.ActiveUser;
+                RainUser user = Globals.ThisAddIn.ActiveUser;
                 var ret = Utils.PostJSON(
                     "/api/quiz/quiz_finish_pc",
                     new
                     {
-                        authorid = duser.UserID,
-                        token = duser.Auth,
+                        authorid = user.UserID,
+                        token = user.Auth,
                         version = "1.3",
                         language = ResourcesManager.CurrentUsedCultureName,
                         quiz_id = Globals.ThisAddIn.ActiveLesson.PCRM.QuizID
@@ -633,9 +630,7 @@ namespace Rain
         private void SubjReplyList_OnMouseMove(object sender, MouseEventArgs e)
         {
             // Navigation buttons show only while the reply list has items.
-            CVM.NavigateBtnVisible = subjReList.Items.Count > 0
-                                     ? true
-                                     : false;
+            CVM.NavigateBtnVisible = subjReList.Items.Count > 0;
         }
 
         /// <summary>
@@ -699,7 +694,6 @@ namespace Rain
         /// </summary>
         private void SetPostPNStatus()
         {
-            var v = postToolList.SelectedItem;
             // Only disables the buttons. The paging handlers re-enable them, so a single post has
             // both disabled.
             if (postList.SelectedIndex == 0)
@@ -722,7 +716,6 @@ namespace Rain
         /// </summary>
         private void PreviousPost_Click(object sender, RoutedEventArgs e)
         {
-            var v = postList.SelectedItem;
             if (postList.Items.Count > 0 && postList.SelectedIndex > 0)
                 postList.SelectedIndex--;
             postToolDics["toolnext"].IsEnabled = true;
@@ -745,7 +738,6 @@ namespace Rain
         /// </summary>
         private void NextPost_Click(object sender, RoutedEventArgs e)
         {
-            var v = postList.SelectedItem;
             if (postList.Items.Count > 0 && postList.SelectedIndex < postList.Items.Count - 1)
                 postList.SelectedIndex++;
             postToolDics["toolprevious"].IsEnabled = true;
@@ -886,11 +878,10 @@ namespace Rain
 
             if (postTxtVb.ActualHeight < postTb.ActualHeight)
             {
-                Thickness tk = postTxtVb.Margin;
                 // Shifts the text up by half of how far its bottom (top margin plus viewbox
                 // height) runs past HeightScale. For example, Top 120 and height 700 with
                 // HeightScale 768 give TranslateY -26.
-                PVM.TranslateY = -(tk.Top + postTxtVb.ActualHeight - CVM.HeightScale) / 2;
+                PVM.TranslateY = -(postTxtVb.Margin.Top + postTxtVb.ActualHeight - CVM.HeightScale) / 2;
             }
         }
 
@@ -1066,8 +1057,7 @@ namespace Rain
 
             if (subjTxtVb.ActualHeight < subjTb.ActualHeight)
             {
-                Thickness tk = subjTxtVb.Margin;
-                SRVM.TranslateY = -(tk.Top + subjTxtVb.ActualHeight - CVM.HeightScale) / 2;
+                SRVM.TranslateY = -(subjTxtVb.Margin.Top + subjTxtVb.ActualHeight - CVM.HeightScale) / 2;
             }
         }
 
@@ -1343,8 +1333,7 @@ namespace Rain
                 ToolItem toolItem = postToolList.SelectedItem as ToolItem;
                 if (toolItem != null && toolItem.IsEnabled)
                 {
-                    string ec = item.Tag.ToString();
-                    PostToolItemCmd(ec);
+                    PostToolItemCmd(item.Tag.ToString());
                 }
             }
         }

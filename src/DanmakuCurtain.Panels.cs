@@ -37,16 +37,16 @@ namespace Rain
 
                 // This is a blocking request on the calling thread with a 10 s timeout. The JSON
                 // is parsed only when the call succeeded and returned a non-empty body.
-                var r2 = Utils.GetJSON("/api/" + string.Format("XTVideoInfo?id={0}", video_id), 10 * 1000);
-                var errorMsg = (string)null;
-                if (r2.OK)
+                var videoRet = Utils.GetJSON("/api/" + string.Format("XTVideoInfo?id={0}", video_id), 10 * 1000);
+                string errorMsg = null;
+                if (videoRet.OK)
                 {
-                    var r2j = r2.Response;
-                    if (!string.IsNullOrEmpty(r2j))
+                    var json = videoRet.Response;
+                    if (!string.IsNullOrEmpty(json))
                     {
                         try
                         {
-                            var xtVideo = JsonConvert.DeserializeObject<global::Rain.Video.MOOCVideo>(r2j);
+                            var xtVideo = JsonConvert.DeserializeObject<global::Rain.Video.MOOCVideo>(json);
                             // A reply for a different id, or one without a playable URL, counts as
                             // "not found" rather than playing something else.
                             if (xtVideo.ID == video_id && !string.IsNullOrEmpty(xtVideo.URL))
@@ -476,25 +476,25 @@ namespace Rain
             // Horizontal margins scale with window width against a 1366-wide layout. For example,
             // a 2732-wide window gives a factor of 2 and 60-unit margins. Card width 221 and
             // height 102 are not scaled.
-            double width = parentWin.Width / 1366;
+            double scale = parentWin.Width / 1366;
             for (int i = 0; i < siList.Count; ++i)
             {
-                ImageTextBlock temp = new ImageTextBlock();
+                ImageTextBlock card = new ImageTextBlock();
                 if (sp.Orientation == Orientation.Horizontal)
                 {
-                    temp.LineVisibility = Visibility.Collapsed;
-                    temp.Width = 221;
-                    temp.Margin = new Thickness(30 * width, 0, 30 * width, 0);
+                    card.LineVisibility = Visibility.Collapsed;
+                    card.Width = 221;
+                    card.Margin = new Thickness(30 * scale, 0, 30 * scale, 0);
                 }
                 else
                 {
-                    temp.LineVisibility = Visibility.Visible;
+                    card.LineVisibility = Visibility.Visible;
                 }
-                temp.Height = 102;
-                temp.Image = siList[i].AvatarImage;
-                temp.Text = siList[i].Name;
-                temp.Text2 = siList[i].SID;
-                sp.Children.Add(temp);
+                card.Height = 102;
+                card.Image = siList[i].AvatarImage;
+                card.Text = siList[i].Name;
+                card.Text2 = siList[i].SID;
+                sp.Children.Add(card);
             }
         }
 
@@ -577,7 +577,7 @@ namespace Rain
         {
             if (ProblemSlide == null || ProblemSlide.Problem == null)
                 return;
-            if (ProblemSlide.Problem.HasCountableAnswers == true)
+            if (ProblemSlide.Problem.HasCountableAnswers)
             {
                 HideUIExcept(columnChartGrid);
                 ClearColumnScaleStatus();
@@ -839,15 +839,15 @@ namespace Rain
             }
             else
             {
-                var temp = Globals.ThisAddIn.Participations.GetCalledListTop(4);
-                if (temp.Count > 0)
+                var lastCalled = Globals.ThisAddIn.Participations.GetCalledListTop(4);
+                if (lastCalled.Count > 0)
                 {
                     nameGrid.Visibility = Visibility.Visible;
                     ReadyBtn.Margin = new Thickness(0, 80, 0, 0);
                     // Clearing ItemsSource first forces a rebind, even if the same list instance
                     // comes back.
                     nameList2.ItemsSource = null;
-                    nameList2.ItemsSource = temp;
+                    nameList2.ItemsSource = lastCalled;
                 }
                 else
                 {

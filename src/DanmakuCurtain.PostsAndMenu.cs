@@ -315,18 +315,18 @@ namespace Rain
                 }
                 // The shown reply is the one selected in the reply list; without a selection
                 // nothing is shown or sent.
-                var retemp = subjReList.SelectedItem as SubjQuesReplyInfo;
-                if (retemp != null)
+                var reply = subjReList.SelectedItem as SubjQuesReplyInfo;
+                if (reply != null)
                 {
-                    SetReplyItem(retemp);
+                    SetReplyItem(reply);
                     SetSubjTools();
                     subjToolList.SelectedIndex = 0;
-                    replyGrid.DataContext = retemp;
+                    replyGrid.DataContext = reply;
                     ThisAddIn.RainMessager.Send(new
                     {
                         op = "sproblemshown",
                         lessonid = ThisAddIn.ActiveLesson.ID,
-                        spid = retemp.ID,
+                        spid = reply.ID,
                         msgid = RainProtocol.NewMsgID()
                     });
                 }
@@ -810,10 +810,10 @@ namespace Rain
 
         private void menuItem_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            var tvb = (((sender as Grid).Parent as Viewbox).LayoutTransform as ScaleTransform).ScaleX;
+            var scale = (((sender as Grid).Parent as Viewbox).LayoutTransform as ScaleTransform).ScaleX;
             // Only an entry whose Viewbox is scaled above 1 responds; the command comes from the
             // list selection, not from the clicked grid.
-            if (tvb > 1)
+            if (scale > 1)
             {
                 selectedMenu = menuList.SelectedItem as MenuItem;
                 if (selectedMenu != null)
@@ -880,8 +880,7 @@ namespace Rain
 
         private void ExeMenuCommand(MenuItem item)
         {
-            string command = item.Command;
-            switch (command)
+            switch (item.Command)
             {
                 case "showqrcode":
                     ThisAddIn.ShowQRCode(99);
@@ -927,7 +926,7 @@ namespace Rain
                     {
                         // Countable answers go to the column chart; other answers go to the reply
                         // list.
-                        if (ProblemSlide.Problem.HasCountableAnswers == true)
+                        if (ProblemSlide.Problem.HasCountableAnswers)
                         {
                             ShowColumnChart(ProblemSlide.Problem.ProblemID.Value, ThisAddIn.ActiveUser.PPT_Config_Data.problem_show_answer);
                         }

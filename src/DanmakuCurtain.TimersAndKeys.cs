@@ -27,10 +27,10 @@ namespace Rain
             delayScrollTimer.Stop();
             if (CurList != null)
             {
-                ListBox List = CurList as ListBox;
-                if (List != null && List.SelectedIndex >= 0 && List.SelectedIndex < List.Items.Count)
+                ListBox listBox = CurList as ListBox;
+                if (listBox != null && listBox.SelectedIndex >= 0 && listBox.SelectedIndex < listBox.Items.Count)
                 {
-                    List.ScrollIntoView(List.Items[List.SelectedIndex]);
+                    listBox.ScrollIntoView(listBox.Items[listBox.SelectedIndex]);
                 }
             }
         }
@@ -229,7 +229,7 @@ namespace Rain
         private void ColChartUpdate_Tick(object sender)
         {
             // The timer stops itself on entry. It is re-armed at the end only if the chart is
-            // still shown for the same problem, no time limit is reported and the request was not
+            // still shown for the same problem, the countdown has not ended and the request was not
             // rejected with 401.
             this.colChartUpdateTimer.Change(-1, -1);
 
@@ -237,13 +237,12 @@ namespace Rain
             {
                 RainProblem problem = ProblemSlide.Problem;
 
-                bool isLimitOn = false;
-                isLimitOn = SetTimeLimitContent();
+                bool ended = SetTimeLimitContent();
 
                 // countTimerStarted stays set until SynCountDown_Tick stops the countdown. That
                 // keeps repeated ticks from calling Change(0, 500) again and resetting the
                 // countdown's phase.
-                if (!isLimitOn && !countTimerStarted)
+                if (!ended && !countTimerStarted)
                 {
                     synCountDownTimer.Change(0, 500);
                 }
@@ -277,7 +276,7 @@ namespace Rain
                             colChart.ShowData(problem.RM.Collection);
                         }));
 
-                    if (!isLimitOn && problem.RM.RequestStatus != (int)HttpStatusCode.Unauthorized)//不是未授权
+                    if (!ended && problem.RM.RequestStatus != (int)HttpStatusCode.Unauthorized)//不是未授权
                     {
                         this.colChartUpdateTimer.Change(3000, 3000);
                     }
@@ -359,12 +358,12 @@ namespace Rain
             // as they are: 0:05:07 gives "5" unit_mm "7" unit_ss.
             if (delta.Hours > 0)
             {
-                int secs = delta.Minutes;
+                int minutes = delta.Minutes;
                 if (delta.Seconds >= 30)
                 {
-                    secs += 1;
+                    minutes += 1;
                 }
-                formatString = string.Format("{0}{1}{2}{3}", delta.Hours, LHO.GetMsgLabelValue("unit_hh"), secs, LHO.GetMsgLabelValue("unit_mm"));
+                formatString = string.Format("{0}{1}{2}{3}", delta.Hours, LHO.GetMsgLabelValue("unit_hh"), minutes, LHO.GetMsgLabelValue("unit_mm"));
             }
             else
             {

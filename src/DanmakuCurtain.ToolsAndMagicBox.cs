@@ -66,18 +66,16 @@ namespace Rain
         private void SubjToolItem_MouseDown(object sender, MouseButtonEventArgs e)
         {
             #region 讨论工具栏
-            Border Item = sender as Border;
-            ScaleTransform st = Item.RenderTransform as ScaleTransform;
-            double r = st.ScaleX;
-            if (r > 1)
+            Border border = sender as Border;
+            ScaleTransform st = border.RenderTransform as ScaleTransform;
+            if (st.ScaleX > 1)
             {
-                ToolItem SelectedItem = subjToolList.SelectedItem as ToolItem;
-                if (SelectedItem != null)
+                ToolItem toolItem = subjToolList.SelectedItem as ToolItem;
+                if (toolItem != null)
                 {
-                    if (SelectedItem.IsEnabled)
+                    if (toolItem.IsEnabled)
                     {
-                        string tag = Item.Tag.ToString();
-                        SubjToolItemCmd(tag);
+                        SubjToolItemCmd(border.Tag.ToString());
                     }
                 }
             }
@@ -118,8 +116,8 @@ namespace Rain
             {
                 // Expects the visual chain TextBlock, StackPanel, Viewbox, Grid. The Grid's Tag
                 // must hold the PicTextVM read on move.
-                StackPanel txt = (sender as TextBlock).Parent as StackPanel;
-                Viewbox vb = txt.Parent as Viewbox;
+                StackPanel panel = (sender as TextBlock).Parent as StackPanel;
+                Viewbox vb = panel.Parent as Viewbox;
                 Grid vbParent = vb.Parent as Grid;
                 txtStartPoint = e.GetPosition(vbParent);
             }
@@ -132,8 +130,8 @@ namespace Rain
             if (e.LeftButton == MouseButtonState.Pressed && txtStartPoint != null)
             {
                 TextBlock txt = sender as TextBlock;
-                StackPanel siPanel= txt.Parent as StackPanel;
-                Viewbox vb = siPanel.Parent as Viewbox;
+                StackPanel panel = txt.Parent as StackPanel;
+                Viewbox vb = panel.Parent as Viewbox;
                 Grid vbParent = vb.Parent as Grid;
                 txtCurPoint = e.GetPosition(vbParent);
                 ptVM = vbParent.Tag as PicTextVM;
@@ -366,17 +364,15 @@ namespace Rain
 
         private void OnScreenCaptured(object sender, ScreenCapturedEventArgs e)
         {
-            lastSize = new Size((double)e.Bmp.Width, (double)e.Bmp.Height);
+            lastSize = new Size(e.Bmp.Width, e.Bmp.Height);
             MCBVM.BoxOpen = false;
             mCanvas.Visibility = Visibility.Visible;
-            System.Drawing.Bitmap bmp = e.Bmp;
-            string photopath = RainClassroom.Utils.GetTemporaryDirectory();
-            System.Drawing.Bitmap photo = bmp;
+            string tempDirectory = RainClassroom.Utils.GetTemporaryDirectory();
             string filename = Guid.NewGuid().ToString() + ".jpg";
-            string path = System.IO.Path.Combine(photopath, filename);
+            string path = System.IO.Path.Combine(tempDirectory, filename);
             // Each capture gets a GUID name in the temporary folder, so repeated screenshots never
             // overwrite each other.
-            photo.Save(path, ImageFormat.Jpeg);
+            e.Bmp.Save(path, ImageFormat.Jpeg);
             // Upload and sharing run on a worker thread. An empty or null url sends nothing and
             // shows no toast.
             Thread thread = new Thread(() =>

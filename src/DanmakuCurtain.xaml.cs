@@ -142,7 +142,7 @@ namespace Rain
         private long endDT;
         private ObservableCollection<RainClassroom.Lesson.Slide> slides = new ObservableCollection<RainClassroom.Lesson.Slide>();
         private List<System.Windows.Controls.Button> MOOCPlayBtns = new List<System.Windows.Controls.Button>();
-        public int interval = 60;
+        public int interval = IVAL;
         private DrawingAttributes dattribute = new DrawingAttributes();
         private bool SWndActive = true;
         private readonly ScreenCapture screenCapture = new ScreenCapture();

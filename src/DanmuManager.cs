@@ -78,25 +78,25 @@ namespace Rain
         {
             DanmuCollection.Clear();
 
-            DanmuRet PL = new DanmuRet();//弹幕获取
+            DanmuRet danmuRet = new DanmuRet();//弹幕获取
 
             // int.MaxValue as the starting id so the first page begins at the top.
             int idx = int.MaxValue;
             int num = 10;
             while (num > 0)
             {
-                List<DanmuInfo> plist = PL.GetDanmuList(idx, num);
-                if (plist.Count > 0)
+                List<DanmuInfo> page = danmuRet.GetDanmuList(idx, num);
+                if (page.Count > 0)
                 {
-                    foreach (DanmuInfo d in plist)
+                    foreach (DanmuInfo d in page)
                     {
                         AddDanmu(d.ID, d.Message);
                     }
                     // Next page starts from the last id of this one; a comment returned twice is
                     // kept once by AddDanmu.
-                    idx = plist[plist.Count - 1].ID;//更换id查询后面的
+                    idx = page[page.Count - 1].ID;//更换id查询后面的
                     // Shrinks the page to what the service reports as left; at zero the loop ends.
-                    if (PL.Rest_num < num) num = PL.Rest_num;
+                    if (danmuRet.Rest_num < num) num = danmuRet.Rest_num;
 
                 }
                 else num = 0;
