@@ -333,7 +333,7 @@ namespace Rain
                 }
                 if (moveToY >= yMin && moveToY <= yMax)
                 {
-                    ColVM.TranslateY += originYT; ;
+                    ColVM.TranslateY += originYT;
                 }
                 colStartPoint = colCurPoint;
             }
